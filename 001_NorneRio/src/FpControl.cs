@@ -1,0 +1,35 @@
+using System;
+
+namespace NorneRio {
+						public class FpControl {
+														#region Public methods
+
+														/// <summary>
+														/// Returns the previous control word so the caller
+														/// can restore it later.
+														/// </summary>
+														public static uint Set(uint value, uint mask) {
+																			uint oldvalue;
+
+																			try {
+																											oldvalue = Module._controlfp71(value, mask);
+																			} catch (DllNotFoundException) {
+																											oldvalue = Module._controlfp70(value, mask);
+																			}
+
+																			return oldvalue;
+														}
+
+														/// <summary>
+														/// Because the mask is 0xFFFFF, every masked bit is
+														/// overwritten with the fixed value 0x9001F.
+														/// </summary>
+														public static uint Reset() {
+																			return FpControl.Set(
+																											0x9001F,
+																											0xFFFFF);
+														}
+
+														#endregion
+						}
+}

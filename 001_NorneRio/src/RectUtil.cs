@@ -1,0 +1,55 @@
+using System;
+using System.Drawing;
+
+namespace NorneRio {
+						public class RectUtil {
+														#region Public methods
+
+														/// <summary>
+														/// Writes Left, Top, Right and Bottom as four ints at
+														/// byte offsets 0, 4, 8 and 12. prc must point to at
+														/// least 16 writable bytes.
+														/// </summary>
+														public static unsafe void CopyRect(tagRECT* prc, ref Rectangle rc) {
+																			*(int*)(prc) = rc.Left;
+																			*(int*)((IntPtr)prc + 4) = rc.Top;
+																			*(int*)((IntPtr)prc + 8) = rc.Right;
+																			*(int*)((IntPtr)prc + 12) = rc.Bottom;
+														}
+
+						        /// <summary>
+						        /// Performs the same writes as CopyRect.
+						        /// </summary>
+						        public static unsafe void dx(tagRECT* prc, ref Rectangle rc) {
+						            *(int*)(prc) = rc.Left;
+						            *(int*)((IntPtr)prc + 0x04) = rc.Top;
+						            *(int*)((IntPtr)prc + 0x08) = rc.Right;
+						            *(int*)((IntPtr)prc + 0xC) = rc.Bottom;
+						        }
+
+						        /// <summary>
+						        /// Reads four ints in the order left, top, right, bottom. For
+						        /// example, 10, 20, 110, 70 gives X=10, Y=20, Width=100, Height=50.
+						        /// </summary>
+						        public static unsafe Rectangle ConvertRect(tagRECT* prc) {
+						            return Rectangle.FromLTRB(
+						                *(int*)((IntPtr)prc + 0x00000),
+						                *(int*)((IntPtr)prc + 0x00004),
+						                *(int*)((IntPtr)prc + 0x00008),
+						                *(int*)((IntPtr)prc + 0x0000C));
+						        }
+
+						        /// <summary>
+						        /// Performs the same reads as ConvertRect.
+						        /// </summary>
+						        public static unsafe Rectangle dy(tagRECT* prc) {
+						            return Rectangle.FromLTRB(
+						                *(int*)((IntPtr)prc + 0x00000),
+						                *(int*)((IntPtr)prc + 0x00004),
+						                *(int*)((IntPtr)prc + 0x00008),
+						                *(int*)((IntPtr)prc + 0x0000C));
+						        }
+
+						        #endregion
+						}
+}
