@@ -224,7 +224,7 @@ namespace DocMaker.Base
 			return this.MakeSentence
 			(
 				this.MouseDownFormat,
-				target,
+				target ?? this.UnknownName,
 				targetParent,
 				this.GetButtonName(buttonId)
 			);
@@ -242,7 +242,7 @@ namespace DocMaker.Base
 			return this.MakeSentence
 			(
 				this.MouseUpFormat,
-				target,
+				target ?? this.UnknownName,
 				targetParent,
 				this.GetButtonName(buttonId)
 			);
@@ -393,7 +393,7 @@ namespace DocMaker.Base
 		///	<returns>A sentence for the "choose" action.</returns>
 		public string Choose(string target, string targetParent)
 		{
-			return this.MakeSentence(this.ChooseFormat, target, targetParent);
+			return this.MakeSentence(this.ChooseFormat, target ?? this.UnknownName, targetParent);
 		}
 
 		/// <summary>
@@ -408,7 +408,7 @@ namespace DocMaker.Base
 			return this.MakeSentence
 			(
 				this.SetValueFormat,
-				target,
+				target ?? this.UnknownName,
 				targetParent,
 				value
 			);
@@ -426,7 +426,7 @@ namespace DocMaker.Base
 			return this.MakeSentence
 			(
 				state ? this.SetStateFormats[1] : this.SetStateFormats[0],
-				target,
+				target ?? this.UnknownName,
 				targetParent
 			);
 		}
@@ -456,7 +456,7 @@ namespace DocMaker.Base
 		///	<returns>A sentence that indicates the action.</returns>
 		public string MenuPopupStart(string target)
 		{
-			return this.MakeSentence(this.MenuPopupStartFormat, target);
+			return this.MakeSentence(this.MenuPopupStartFormat, target ?? this.UnknownName);
 		}
 
 		/// <summary>
@@ -644,12 +644,14 @@ namespace DocMaker.Base
 		{
 			Assembly _assembly = typeof(TextGenerators).Assembly;
 			// The resource name is resolved against this type's namespace; a missing resource
-			// gives a null stream.
+			// gives a null stream, reported as such.
 			Stream _xmlDataSteam = _assembly.GetManifestResourceStream
 			(
 				typeof(TextGenerators),
 				"TextSet.xml"
 			);
+			if (_xmlDataSteam == null)
+				throw new System.Resources.MissingManifestResourceException("DocMaker.Base.TextSet.xml");
 
 			try
 			{

@@ -103,7 +103,7 @@ namespace DocMakerHook
 			string targetName = null;
 			if (AccessibleItems != null)
 			{
-				targetName = generator.GetTargetName(AccessibleItems, ref TargetParentName);
+				targetName = generator.GetTargetName(AccessibleItems, out TargetParentName);
 				// This situation happens 
 				// when the user clicks on a button using keyboard
 				if (CaptureMethod == 0)

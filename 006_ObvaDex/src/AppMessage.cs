@@ -329,7 +329,7 @@ namespace ObvaDex
 				this.Text = Resources.Format("ErrorTitle", new object[] { title });
 
 			pctIcon.Image = SystemIcons.Error.ToBitmap();
-			lMessage.Text = Resources.Format("ErrorText", new object[] { e.Message });
+			lMessage.Text = message + "\n\n" + Resources.Format("ErrorText", new object[] { e.Message });
 			txtMailAddress.Text = Register.MailAddress;
 		}
 
@@ -714,13 +714,13 @@ namespace ObvaDex
 			using (AppMessage form = new AppMessage(message, e))
 			{
 				DialogResult dlr = form.ShowDialog(owner);
-				// This runs after the dialog closes, whatever the result. When it copies, the
-				// non-persistent entries are written and cleared here, so the report sent below no
-				// longer carries those added before TrySend.
-				CopyErrorString(e);
-
+				// The copy is made after the send, so the sent report still carries the
+				// non-persistent entries added before TrySend.
 				if (dlr != DialogResult.OK)
+				{
+					CopyErrorString(e);
 					return;
+				}
 
 				try
 				{
@@ -754,6 +754,7 @@ namespace ObvaDex
 				{
 					MessageBox.Show(owner, Resources.GetString("SendFailed") + "\n\n" + ex.Message, form.Text);
 				}
+				CopyErrorString(e);
 			}
 		}
 

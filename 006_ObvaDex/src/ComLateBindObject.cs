@@ -144,7 +144,9 @@ namespace ObvaDex {
 		/// </summary>
 		public static void ReleaseComObject(ref object obj) {
 			if (obj != null) {
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( obj );
+				// A managed object (not COM) has nothing to release.
+				if (System.Runtime.InteropServices.Marshal.IsComObject( obj ))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject( obj );
 				obj = null;
 			}
 		}

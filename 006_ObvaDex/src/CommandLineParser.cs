@@ -164,7 +164,11 @@ namespace ObvaDex
 				bool fNext = _ich < _args[_iarg].Length;
 				if (optionType == typeof(bool)) {
 					if (fNext) {
-						_optionArguments[this.Option] = this.OptionArgument;
+						char next = this.Option;
+						if (next >= MaxOptionChars || _optionTypes[next] == null) {
+							throw new InvalidOptionException(next);
+						}
+						_optionArguments[next] = this.OptionArgument;
 						return true;
 					}
 				}
@@ -181,7 +185,8 @@ namespace ObvaDex
 			}
 
 			string _arg = _args[_iarg];
-			if (_arg.Length > 0 && _arg[0] == '-') {
+			// A lone "-" is an argument, not an option.
+			if (_arg.Length > 1 && _arg[0] == '-') {
 				_ich = 1;
 				char option = this.Option;
 				if (option != '\0') {
@@ -246,6 +251,9 @@ namespace ObvaDex
 				int start = _ich + 1;
 				string _arg = _args[_iarg];
 				if (_arg.Length <= start) {
+					if (_iarg + 1 >= _args.Length) {
+						throw new InvalidOptionException(this.Option, string.Format("Option -{0} needs a value", this.Option));
+					}
 					_arg = _args[_iarg + 1];
 				}
 				else {

@@ -160,6 +160,18 @@ namespace ObvaDex {
 
 				return value.ToString();
 			}
+			set {
+				Form form = Form;
+				string[] parts = value.Split(',');
+				Rectangle bounds = new Rectangle(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]));
+				FormWindowState state = (FormWindowState)Enum.Parse(typeof(FormWindowState), parts[4]);
+
+				form.WindowState = FormWindowState.Normal;
+				form.Bounds = bounds;
+				LastNormalClientRectangle = bounds;
+				form.WindowState = state;
+				EnsureInMonitor();
+			}
 		}
 
 		public void EnsureInMonitor() {

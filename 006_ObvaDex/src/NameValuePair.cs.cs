@@ -41,7 +41,8 @@ namespace ObvaDex {
 			ListBox.ObjectCollection items = list.Items;
 			int count = items.Count;
 			for (int i = 0; i < count; i++) {
-				NameValuePair nvp = new NameValuePair(items[i].ToString());
+				// Items made by an earlier call are kept, so their values stay.
+				NameValuePair nvp = items[i] as NameValuePair ?? new NameValuePair(items[i].ToString());
 				items[i] = nvp;
 
 				// String == compares contents; a non-string Value makes the cast throw.
@@ -96,7 +97,7 @@ namespace ObvaDex {
 			ComboBox.ObjectCollection items = list.Items;
 			int count = items.Count;
 			for (int i = 0; i < count; i++) {
-				NameValuePair nvp = new NameValuePair(items[i].ToString(), type);
+				NameValuePair nvp = items[i] as NameValuePair ?? new NameValuePair(items[i].ToString(), type);
 				items[i] = nvp;
 
 				// Compares as int, so the enum must have an int underlying type; a null

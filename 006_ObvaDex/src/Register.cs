@@ -285,22 +285,30 @@ namespace ObvaDex
 		public static bool ValidateOnline(IWin32Window owner)
 		{
 			Solveto.RegSvc.OrderState state = ValidateOnline(owner, Solveto.RegSvc.Mode.None, false);
-			// Returns false only when the service reports Busy. Every other outcome counts as
-			// validated.
-			return state.State != Solveto.RegSvc.StateValues.Busy;
+			// Returns false when the service reports Busy or could not be reached (Undef).
+			return state.State != Solveto.RegSvc.StateValues.Busy && state.State != Solveto.RegSvc.StateValues.Undef;
 		}
 		private static Solveto.RegSvc.OrderState ValidateOnline(IWin32Window owner, Solveto.RegSvc.Mode mode, bool IsFromRegDlg)
 		{
 			BusyState.Begin(Resources.GetString(IsFromRegDlg ? "RegChecking" : "RegCheckingConfig"));
-			EnsureLoadState();
-			// The state before validation is captured so messages appear only when the state
-			// actually changes.
-			StateValues state = State;
-			Solveto.RegSvc.OrderState rs = _cache.ValidateOnline(owner, mode, Application2.ProductName);
-			SaveState();
-			BusyState.End();
+			StateValues state;
+			Solveto.RegSvc.OrderState rs;
+			try
+			{
+				EnsureLoadState();
+				// The state before validation is captured so messages appear only when the state
+				// actually changes.
+				state = State;
+				rs = _cache.ValidateOnline(owner, mode, Application2.ProductName);
+			}
+			finally
+			{
+				SaveState();
+				BusyState.End();
+			}
 			switch (rs.State)
 			{
+				case Solveto.RegSvc.StateValues.Undef:
 				case Solveto.RegSvc.StateValues.Busy:
 					if (rs.StateDetail == null || rs.StateDetail.Length == 0)
 						rs.StateDetail = Resources.GetString("RegBusy");

@@ -105,5 +105,15 @@ namespace ObvaDex {
 			}
 			return ul3 ^ ul;
 		}
+		/// <summary>
+		/// Scrambles the stored licence record in place; the same call restores it.
+		/// </summary>
+		public static void ReversibleScramble(byte[] data) {
+			uint x = 0x6A09E667;
+			for (int i = 0; i < data.Length; i++) {
+				x = x * 1103515245 + 12345;
+				data[i] ^= (byte)(x >> 16);
+			}
+		}
 	}
 }

@@ -126,7 +126,9 @@ namespace Solveto.IO {
 
         private string TemporaryFilePath {
             get {
-                return Path.ChangeExtension(file.FullName, ".tmp");
+                string tmp = Path.ChangeExtension(file.FullName, ".tmp");
+                // A target named "*.tmp" gets "*.tmp.tmp", never itself.
+                return string.Equals(tmp, file.FullName, StringComparison.OrdinalIgnoreCase) ? tmp + ".tmp" : tmp;
             }
         }
         private string BackupPath {

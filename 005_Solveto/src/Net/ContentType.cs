@@ -36,11 +36,11 @@ namespace Solveto.Net {
                 i = param.IndexOf('=');
                 if (i > 0) {
                     string name = param.Substring(0, i);
-                    // Values are kept verbatim, including any quotes.
-                    string val = param.Substring(i + 1);
+                    // Surrounding quotes are dropped: charset="utf-8" is utf-8.
+                    string val = param.Substring(i + 1).Trim().Trim('"');
                     this.Parameters[name] = val;
                 } else
-                    this.Parameters[param] = true;
+                    this.Parameters[param] = "";
             }
         }
 

@@ -176,6 +176,7 @@ namespace Solveto.Net {
 				_Response.Close();
 				_Response = null;
 			}
+			_contentType = null;
 		}
 	
 		public static HttpStatusCode GetHttpStatusCode(Exception err) {

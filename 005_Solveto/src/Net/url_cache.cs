@@ -131,6 +131,7 @@ namespace Solveto.Net {
 		/// from being fetched again, which also ends frame recursion cycles.
 		/// </summary>
 		public void Cache(Hashtable hash, FileType type) {
+			if(hash == null) hash = new Hashtable();
 			//同じフレームが同時にチェックされないようにチェック
 			if(hash != null && IsCached(hash, OriginalUri)) {
 				return;

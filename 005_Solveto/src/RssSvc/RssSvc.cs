@@ -14,8 +14,8 @@ namespace Solveto.RssSvc {
 		
 		/// <remarks/>
 		public RssSvc() {
-			// Default endpoint; a caller can set Url before invoking.
-			this.Url = "http://www.vendor.example/Rss/RssSvc.asmx";
+			// Endpoint from the settings, else the default; a caller can set Url before invoking.
+			this.Url = Solveto.Web.Services.Corp.Redir.GetConfig(@"Solveto.RssSvc.Url", "http://www.vendor.example/Rss/RssSvc.asmx");
 		}
 		
 		/// <remarks/>

@@ -37,8 +37,16 @@ namespace Solveto.Win32
 					return _type;
 				}
 
-				// Returns null when MSIME.Japan is not registered on the machine.
-				_type = Type.GetTypeFromProgID(MsImeJapanProgId);
+				// Returns null when MSIME.Japan is not registered on the machine; a runtime without
+				// COM activation (Mono) gets the MeCab-based stand-in instead.
+				try
+				{
+					_type = Type.GetTypeFromProgID(MsImeJapanProgId);
+				}
+				catch (NotImplementedException)
+				{
+					_type = typeof(MsImeJapan);
+				}
 			}
 
 			return _type;
@@ -177,7 +185,16 @@ namespace Solveto.Win32
 			/// <summary>
 			/// 入力文字列過大エラー
 			/// </summary>
-			E_LARGEINPUT = 51
+			E_LARGEINPUT = 51,
+
+			S_OK = 0,
+			S_FALSE = 1,
+			E_NOT_SUFFICIENT_BUFFER = unchecked((int)0x8007007A),
+
+			/// <summary>
+			/// 入力文字列過大 (E_LARGEINPUT と同じ条件)
+			/// </summary>
+			SCRIPT_E_OVERFLOW = E_LARGEINPUT
 		}
 
 		public enum PartOfSpeechJapan : short 

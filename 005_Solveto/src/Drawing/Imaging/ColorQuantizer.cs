@@ -236,8 +236,8 @@ namespace Solveto.Drawing.Imaging
 
 		public ColorPalette CreateColorPalette()
 		{
-			// Throws ArgumentOutOfRangeException when the image has fewer than two colours.
-			ColorPalette palette = ColorPalettes.CreateColorPalette(ColorCount);
+			// Indexed palettes have at least two entries; a one-colour image pads the second.
+			ColorPalette palette = ColorPalettes.CreateColorPalette(Math.Max(ColorCount, 2));
 			Fill(palette.Entries);
 			return palette;
 		}

@@ -52,6 +52,9 @@ namespace Solveto.Drawing.Imaging
 
 		public static object GetValue(Image img, Tag tag)
 		{
+			// libgdiplus (Mono) reports a missing tag with a plain Exception, GDI+ with ArgumentException.
+			if (Array.IndexOf(img.PropertyIdList, (int)tag) < 0)
+				throw new ArgumentException(tag.ToString());
 			PropertyItem item = img.GetPropertyItem((int)tag);
 			return GetValue(item);
 		}
@@ -87,6 +90,8 @@ namespace Solveto.Drawing.Imaging
 			// null here.
 			try	
 			{
+				if (Array.IndexOf(img.PropertyIdList, (int)tag) < 0)
+					return null;
 				PropertyItem item = img.GetPropertyItem((int)tag);
 				return item;
 			}

@@ -378,8 +378,10 @@ namespace Solveto.Drawing.Imaging {
             }
             if (flipType == RotateFlipType.RotateNoneFlipNone)
                 return;
-            // Rotates the pixels in place; the orientation tag is left on the image.
+            // Rotates the pixels in place and drops the orientation tag, so viewers do not rotate
+            // the result again.
             image.RotateFlip(flipType);
+            image.RemovePropertyItem(0x112);
             this.OnImageChanged();
         }
 

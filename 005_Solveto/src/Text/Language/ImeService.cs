@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Solveto.Win32;
+using HRESULT = Solveto.Win32.MsIme.HRESULT;
 
 namespace Solveto.Text.Language {
 	/// <summary>
@@ -71,14 +72,16 @@ namespace Solveto.Text.Language {
 		private void Detach() {
 			// felang and _instance can be two separate wrappers around the same COM object, so
 			// each is released on its own; Close comes before release because the object must
-			// still be alive to take it.
+			// still be alive to take it. A managed stand-in is no COM object and is not released.
 			if (felang != null) {
 				felang.Close();
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(felang);
+				if (Marshal.IsComObject(felang))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(felang);
 				felang = null;
 			}
 			if (_instance != null) {
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(_instance);
+				if (Marshal.IsComObject(_instance))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(_instance);
 				_instance = null;
 			}
 		}
@@ -124,15 +127,14 @@ namespace Solveto.Text.Language {
 		/// <param name="length">変換する文字数</param>
 		public string GetPhonetic(string value, int index, int length) {
 			// index must lie inside the string, so an empty value always fails here; length may
-			// not exceed the whole string.
+			// not run past the end of the string.
 			if (index < 0 || value.Length <= index) {
 				throw new ArgumentOutOfRangeException("index");
-			} else if (length < 0 || value.Length < length) {
+			} else if (length < 0 || value.Length - index < length) {
 				throw new ArgumentOutOfRangeException("length");
 			}
-			// The range check treats index as zero-based, and the call then passes index - 1;
-			// index 0 gives -1.
-			return felang.GetPhonetic(value, index - 1, length);
+			// index is zero-based; IFELanguage.GetPhonetic starts at 1.
+			return felang.GetPhonetic(value, index + 1, length);
 		}
 
 		/// <summary>

@@ -32,15 +32,17 @@ namespace Solveto.Web.Mail {
 			if (m.Groups["dow"].Success) {
 				sb.Append("ddd, ");
 			}
-			sb.Append("dd MMM ");
+			sb.Append("d MMM ");
 			// A two-digit year such as "97" is parsed with "yy" under the invariant calendar's
 			// two-digit year rules.
 			sb.Append(m.Groups["y"].Length == 2 ? "yy" : "yyyy");
-			sb.Append(" HH:mm:ss");
+			sb.Append(m.Groups["s"].Success ? " HH:mm:ss" : " HH:mm");
 			zg = m.Groups["z"];
 			if (zg.Success) {
 				zv = zg.Value;
 				zi = zg.Index;
+				// A comment after the zone, such as "+0900 (JST)", is cut off.
+				value = value.Substring(0, zi + zv.Length);
 				// Letter zones are replaced by their numeric offset, and everything after the zone
 				// is cut off. For example "... 10:00:00 EST" becomes "... 10:00:00 -0500". Letter
 				// zones not in this list are left as they are and make ParseExact fail.
@@ -95,8 +97,8 @@ namespace Solveto.Web.Mail {
 			return DateTime.ParseExact(value, sb.ToString(), f, s);
 		}
 		/// <summary>
-		/// Seconds are optional in the pattern, but the built format always asks for ":ss", so
-		/// input without seconds fails in ParseExact.
+		/// Seconds are optional in the pattern, and the built format asks for ":ss" only when they
+		/// are present.
 		/// </summary>
 		static Regex RegexDateTimeRfc822 = new Regex(@"\s*(?<dow>[a-z]{3}\s*,\s*)?(?<d>\d{1,2})\s+(?<M>[a-z]{3})\s+(?<y>\d{2,4})\s+(?<h>\d{2}):(?<M>\d{2})(:(?<s>\d{2}))?(\s+(?<z>[+-]\d{4}|[a-z]{1,3}))?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 	}

@@ -146,9 +146,16 @@ namespace Solveto.Web.Mail {
 				catch (System.Net.Sockets.SocketException ex) {
 					int error = ex.ErrorCode;
 					if (error != 10004/*WSAEINTR*/) {
-						// 割込み以外はそのまま再スロー
-						throw;
+						// 割込み以外はリスニングを終える (再スローはプロセスを終わらせる)
+						return;
 					}
+				}
+				catch (System.IO.IOException) {
+					// クライアントの切断はそのセッションだけの異常
+				}
+				catch (Exception) {
+					// MessageStoreFactory未設定なども同様に終える
+					return;
 				}
 			}
 		}
@@ -158,10 +165,8 @@ namespace Solveto.Web.Mail {
 			if (MessageStoreFactory == null) {
 				throw new ArgumentNullException("MessageStoreFactory");
 			}
-			// The server binds to the first address that resolves for this host's name, not to all
-			// interfaces.
-			System.Net.IPHostEntry hostEntry = System.Net.Dns.Resolve(System.Net.Dns.GetHostName());
-			var localEP = new System.Net.IPEndPoint(hostEntry.AddressList[0], Port);
+			// The server listens on all interfaces, the loopback included.
+			var localEP = new System.Net.IPEndPoint(System.Net.IPAddress.Any, Port);
 
 			this.Listener = new System.Net.Sockets.Socket(
 				localEP.Address.AddressFamily,

@@ -56,10 +56,12 @@ namespace Solveto.Web.Mail {
 				}
 				if (value != null) {
 					Stream = new NetworkStream(value, true);
-					// Lines are read and written in the system's default ANSI code page.
-					Encoding enc = Encoding.Default;
+					// Lines are read and written in the system's default ANSI code page; a UTF-8
+					// default (Mono) goes without the byte-order mark, which clients reject.
+					Encoding enc = Encoding.Default is UTF8Encoding ? new UTF8Encoding(false) : Encoding.Default;
 					Reader = new StreamReader(Stream, enc, false, 1024);
 					Writer = new StreamWriter(Stream, enc, 1024);
+					Writer.NewLine = "\r\n";	// POP3 lines end in CRLF on every platform
 				}
 			}
 		}
@@ -227,15 +229,34 @@ namespace Solveto.Web.Mail {
 
 		void OnStatus() {
 			EnsureTransactionState();
-			WriteCommandResponse("{0} {1}", MessageCount, MessageBytes);
+			int count;
+			long bytes = LiveBytes(out count);
+			WriteCommandResponse("{0} {1}", count, bytes);
+		}
+
+		/// <summary>
+		/// DELEでマークされたメッセージを除いた数とオクテット数 (RFC 1939)
+		/// </summary>
+		long LiveBytes(out int count) {
+			long bytes = 0;
+			count = 0;
+			for (int i = 0; i < MessageCount; i++) {
+				if (!DeleteMsgs[i]) {
+					count++;
+					bytes += this.MessageStore.GetLength(i);
+				}
+			}
+			return bytes;
 		}
 
 		void OnList(string[] args) {
 			EnsureTransactionState();
 			int count = this.MessageCount;
 			if (args.Length <= 1) {
+				int live;
+				long bytes = LiveBytes(out live);
 				WriteCommandResponse("{0} messages ({1} octets)",
-					count, this.MessageBytes
+					live, bytes
 				);
 				for (int i = 0; i < count; i++) {
 					if (!DeleteMsgs[i]) {
@@ -267,11 +288,23 @@ namespace Solveto.Web.Mail {
 				// メールを既読にマーク
 				MarkReadMsgs[msg] = true;
 				WriteCommandResponse("{0} octets", this.MessageStore.GetLength(msg));
-				// The message bytes go straight to the NetworkStream, so buffered writer text must
+				// The dot-stuffed message bytes go straight to the NetworkStream, so buffered writer text must
 				// be flushed first to keep the order right.
 				this.Writer.Flush();
-				this.MessageStore.WriteMessageTo(msg, Stream);
-				WriteLine("\r\n.");
+				MemoryStream src = new MemoryStream(), dst = new MemoryStream();
+				this.MessageStore.WriteMessageTo(msg, src);
+				int prev = '\n';
+				foreach (byte b in src.ToArray()) {
+					// 行頭の '.' は二重にする (dot-stuffing)
+					if (b == '.' && prev == '\n') {
+						dst.WriteByte((byte)'.');
+					}
+					dst.WriteByte(b);
+					prev = b;
+				}
+				dst.WriteTo(Stream);
+				// 終端の "." は行頭に置く
+				WriteLine(prev == '\n' ? "." : "\r\n.");
 			}
 		}
 

@@ -92,10 +92,10 @@ namespace Solveto.Web.Mail
 		private void WriteHeaders(MailMessage msg) 
 		{
 			// ヘッダ情報を収集
-			this.WriteHeader("From", msg.From);
-			this.WriteHeader("To", msg.To);
-			this.WriteHeader("Cc", msg.Cc);
-			this.WriteHeader("Bcc", msg.Bcc);
+			this.WriteHeader("From", this.EncodeAddresses(msg.From));
+			this.WriteHeader("To", this.EncodeAddresses(msg.To));
+			this.WriteHeader("Cc", this.EncodeAddresses(msg.Cc));
+			this.WriteHeader("Bcc", this.EncodeAddresses(msg.Bcc));
 			this.WriteHeader("Subject", msg.Subject);
 
 			// 本文メッセージの書式を指示する
@@ -113,7 +113,7 @@ namespace Solveto.Web.Mail
 					this.Headers.Append(this.BodyEncoding.BodyName);
 				}
 				this.Headers.Append("\r\n");
-				this.Headers.Append("Content-Transfer-Encoding: 8bit;\r\n");
+				this.Headers.Append("Content-Transfer-Encoding: 8bit\r\n");
 			}
 		}
 
@@ -168,6 +168,25 @@ namespace Solveto.Web.Mail
 				// サポートされてなければ UTF-8 でサポート
 				return EncodeMimeHeader(value, Encoding.UTF8);
 			}
+		}
+
+		/// <summary>
+		/// 宛先は表示名だけをエンコードし、&lt;アドレス&gt; はそのまま残す
+		/// </summary>
+		private string EncodeAddresses(string value) 
+		{
+			if (value == null) 
+			{
+				return null;
+			}
+			string[] list = value.Split(',', ';');
+			for (int i = 0; i < list.Length; i++) 
+			{
+				string address = list[i].Trim();
+				int lt = address.LastIndexOf('<');
+				list[i] = lt > 0 ? this.EncodeMimeHeader(address.Substring(0, lt).TrimEnd()) + " " + address.Substring(lt) : this.EncodeMimeHeader(address);
+			}
+			return string.Join(", ", list);
 		}
 
 		private static string EncodeMimeHeader(string value, Encoding encoding) 
