@@ -5,8 +5,8 @@ namespace NorneRio {
 														#region Public methods
 
 														/// <summary>
-														/// Returns the previous control word so the caller
-														/// can restore it later.
+														/// Returns the control word as it is after the change,
+														/// as the CRT's _controlfp does.
 														/// </summary>
 														public static uint Set(uint value, uint mask) {
 																			uint oldvalue;

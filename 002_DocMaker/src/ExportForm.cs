@@ -915,10 +915,11 @@ namespace DocMaker
 
 		private static void CreateText(CaptureItem[] items, RichTextBox rtf, string busyText, bool fShowImage)
 		{
-			busyText = Resources.GetString(busyText);
+			// DoExport looks the busy text up itself.
 			using (DocRtfWriter writer = new DocRtfWriter())
 			{
 				writer.SaveImage = fShowImage;
+				writer.Step = MainForm.Current.TextAutoNumberStart;
 				writer.RichTextBox = rtf;
 				try
 				{

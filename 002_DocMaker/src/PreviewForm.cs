@@ -217,7 +217,9 @@ namespace DocMaker
             // ShowDialog does not dispose the form when it closes, so the using block releases its
             // controls after the dialog returns.
             using( PreviewForm form = new PreviewForm(owner) ) {
-                form.ShowDialog(owner);
+                // An error while building the text has already closed (disposed) the form.
+                if( !form.IsDisposed )
+                    form.ShowDialog(owner);
             }
         }
 

@@ -53,6 +53,11 @@ namespace DocMakerHook
 			}
 		}
 
+		internal uint EventTime
+		{
+			get { return Time; }
+		}
+
 		public bool IsStartMenu
 		{
 			get { return Window != null && Window.IsClassName(StartMenuClass, null, false); }

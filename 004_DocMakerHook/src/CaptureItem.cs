@@ -76,6 +76,13 @@ namespace DocMakerHook
 			get { return captureType; }
 		}
 
+		/// <summary>The Recorder turns a mouse-down into a click, double click or drag.</summary>
+		internal void ChangeType(CaptureItemType type)
+		{
+			captureType = type;
+			RefreshTreeNode();
+		}
+
 		public TreeNode TreeNode
 		{
 			get { return node; }

@@ -1,17 +1,31 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace DocMakerHook
 {
-	/// <summary>Records the user's clicks into the tree.</summary>
-	public class Recorder : IDisposable
+	/// <summary>
+	/// Records the user's clicks into the tree: a journal-record hook for the mouse and WinEvent
+	/// hooks for menus and dialogs; a mouse-down and its mouse-up become one click, double click
+	/// or drag.
+	/// </summary>
+	public unsafe class Recorder : IDisposable
 	{
+		private const int WH_JOURNALRECORD = 0;
+		private const uint EVENT_SYSTEM_MENUSTART = 0x0004;
+		private const uint EVENT_SYSTEM_DIALOGEND = 0x0011;
+		private const uint WM_MOUSEMOVE = 0x0200;
+
 		CaptureOptions options;
 		bool running;
 		Exception lastException;
 		bool needClickMenu;
 		bool needSlowerClick;
 		bool ignoreNextStopKey;
+		void* journalHook;
+		void* winEventHook;
+		HOOKPROC journalProc;
+		WINEVENTPROC winEventProc;
 
 		public event EventHandler RunningStateChanged;
 
@@ -19,6 +33,9 @@ namespace DocMakerHook
 		{
 			options = new CaptureOptions(treeView);
 			treeView.AfterLabelEdit += new NodeLabelEditEventHandler(OnAfterLabelEdit);
+			treeView.AfterCheck += new TreeViewEventHandler(OnAfterCheck);
+			journalProc = new HOOKPROC(JournalRecord);
+			winEventProc = new WINEVENTPROC(WinEvent);
 		}
 
 		public CaptureOptions Options
@@ -31,6 +48,7 @@ namespace DocMakerHook
 			get { return running; }
 		}
 
+		/// <summary>Set when hook processing aborted the recording.</summary>
 		public Exception LastException
 		{
 			get { return lastException; }
@@ -49,6 +67,7 @@ namespace DocMakerHook
 			set { needSlowerClick = value; }
 		}
 
+		/// <summary>The stop key is ignored once (the start key's own key-up); keys do not reach the journal hook on X.</summary>
 		public bool IgnoreNextStopKey
 		{
 			get { return ignoreNextStopKey; }
@@ -65,12 +84,23 @@ namespace DocMakerHook
 			}
 		}
 
+		void OnAfterCheck(object sender, TreeViewEventArgs e)
+		{
+			CaptureItem item = CaptureItem.ItemFromNode(e.Node);
+			if (item != null)
+			{
+				item.RefreshTreeNode();
+			}
+		}
+
 		public void Start()
 		{
 			if (running)
 			{
 				return;
 			}
+			journalHook = Module.SetWindowsHookExW(WH_JOURNALRECORD, journalProc, null, 0);
+			winEventHook = Module.SetWinEventHook(EVENT_SYSTEM_MENUSTART, EVENT_SYSTEM_DIALOGEND, null, winEventProc, 0, 0, 0);
 			running = true;
 			OnRunningStateChanged();
 		}
@@ -81,6 +111,9 @@ namespace DocMakerHook
 			{
 				return;
 			}
+			Module.UnhookWindowsHookEx(journalHook);
+			Module.UnhookWinEvent(winEventHook);
+			journalHook = winEventHook = null;
 			running = false;
 			OnRunningStateChanged();
 		}
@@ -90,6 +123,115 @@ namespace DocMakerHook
 			if (RunningStateChanged != null)
 			{
 				RunningStateChanged(this, EventArgs.Empty);
+			}
+		}
+
+		CaptureControlItem LastItem
+		{
+			get
+			{
+				TreeNodeCollection nodes = options.TreeView.Nodes;
+				return nodes.Count == 0 ? null : CaptureItem.ItemFromNode(nodes[nodes.Count - 1]) as CaptureControlItem;
+			}
+		}
+
+		IntPtr JournalRecord(int code, IntPtr wParam, IntPtr lParam)
+		{
+			tagEVENTMSG* msg = (tagEVENTMSG*)lParam;
+			try
+			{
+				if (code == 0)
+				{
+					options.LastMouseLocation = new Point((int)msg->paramL, (int)msg->paramH);
+					// WM_LBUTTONDOWN 0x201, WM_RBUTTONDOWN 0x204, WM_MBUTTONDOWN 0x207; the up follows each
+					if (msg->message > WM_MOUSEMOVE && msg->message <= 0x208)
+					{
+						int button = (int)(msg->message - 0x201) / 3;
+						bool fDown = (msg->message - 0x201) % 3 == 0;
+						CaptureControlItem item = new CaptureControlItem(fDown ? CaptureItemType.MouseDown : CaptureItemType.MouseUp);
+						item.Button = button;
+						item.MouseLocation = options.LastMouseLocation;
+						item.Capture(msg);
+						if (fDown || !Merge(item))
+						{
+							options.Add(item);
+						}
+						options.PlaySound();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				lastException = ex;
+				Stop();
+			}
+			return Module.CallNextHookEx(journalHook, code, wParam, lParam);
+		}
+
+		/// <summary>
+		/// Merges a mouse-up into the mouse-down before it: moved beyond the drag size it is a drag
+		/// (the up's image, named from both ends); on the same target a click (the down's image),
+		/// and a click soon after a click on the same target makes a double click.
+		/// </summary>
+		bool Merge(CaptureControlItem up)
+		{
+			CaptureControlItem down = LastItem;
+			if (down == null || down.CaptureType != CaptureItemType.MouseDown || down.Button != up.Button)
+			{
+				return false;
+			}
+			if (up.IsDeltaGreaterThanDrag(down))
+			{
+				up.DragFromName = down.TargetName;
+				up.ChangeType(CaptureItemType.Drag);
+				down.Dispose();
+				options.Add(up);
+				return true;
+			}
+			if (!up.IsSameTarget(down) && !up.IsSameTargetWindow(down))
+			{
+				return false;
+			}
+			up.Dispose();
+			CaptureControlItem click = down.PrevItem as CaptureControlItem;
+			if (click != null && click.CaptureType == CaptureItemType.MouseClick && click.Button == down.Button
+				&& click.IsSameTarget(down) && !down.IsDeltaGreaterThanDoubleClick(click)
+				&& down.EventTime - click.EventTime <= Module.GetDoubleClickTime())
+			{
+				down.Dispose();
+				click.ChangeType(CaptureItemType.MouseDoubleClick);
+			}
+			else
+			{
+				down.ChangeType(CaptureItemType.MouseClick);
+			}
+			return true;
+		}
+
+		/// <summary>Menu and dialog markers (the X server raises none).</summary>
+		void WinEvent(void* hook, uint eventId, HWND__* hwnd, int idObject, int idChild, uint thread, uint time)
+		{
+			CaptureItemType type;
+			switch (eventId)
+			{
+			case 0x04: type = CaptureItemType.MenuStart; break;
+			case 0x05: type = CaptureItemType.MenuEnd; break;
+			case 0x06: type = CaptureItemType.MenuPopupStart; break;
+			case 0x07: type = CaptureItemType.MenuPopupEnd; break;
+			case 0x10: type = CaptureItemType.DialogStart; break;
+			case 0x11: type = CaptureItemType.DialogEnd; break;
+			default: return;
+			}
+			try
+			{
+				CaptureControlItem item = new CaptureControlItem(type, false);
+				item.Capture(options, hwnd, Accessible.FromEvent(hwnd, idObject, idChild), time);
+				options.Add(item);
+			}
+			catch (Exception ex)
+			{
+				lastException = ex;
+				Stop();
 			}
 		}
 

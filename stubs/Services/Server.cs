@@ -96,8 +96,8 @@ namespace Services {
 
 		/// <summary>
 		/// Fetches the page at url and lists the feeds its &lt;link rel="alternate"&gt; elements
-		/// name, as the body of an OPML document (head/title, body/outline/@xmlUrl); no result
-		/// when it names none. The name argument (a site name) is not used.
+		/// name as an OPML document (head/title, body/outline/@xmlUrl), the one node of the result;
+		/// no result when it names none. The name argument (a site name) is not used.
 		/// </summary>
 		private static string FindUrls(XmlElement call) {
 			Uri page = new Uri(call.SelectSingleNode("*[local-name()='url']").InnerText);
@@ -116,8 +116,8 @@ namespace Services {
 					+ Escape(new Uri(page, HtmlEntity.DeEntitize(link.GetAttributeValue("href", ""))).AbsoluteUri) + "\" />");
 			}
 			HtmlNode title = html.DocumentNode.SelectSingleNode("//title");
-			string result = outlines.Length == 0 ? "" : "<FindUrlsResult><head xmlns=\"\"><title>" + Escape(title == null ? "" : HtmlEntity.DeEntitize(title.InnerText))
-				+ "</title></head><body xmlns=\"\">" + outlines + "</body></FindUrlsResult>";
+			string result = outlines.Length == 0 ? "" : "<FindUrlsResult><opml xmlns=\"\"><head><title>" + Escape(title == null ? "" : HtmlEntity.DeEntitize(title.InnerText))
+				+ "</title></head><body>" + outlines + "</body></opml></FindUrlsResult>";
 			return "<FindUrlsResponse xmlns=\"" + call.NamespaceURI + "\">" + result + "</FindUrlsResponse>";
 		}
 	}

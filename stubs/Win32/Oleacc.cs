@@ -8,20 +8,43 @@ public static unsafe partial class Module
 	{
 		readonly IntPtr window;
 
-		public XAccessible(IntPtr w) { window = w; }
+		public XAccessible(IntPtr w) { window = ObjectWindow(w); }
+
+		static IntPtr[] ChildrenOf(IntPtr w)
+		{
+			IntPtr parent;
+			IntPtr[] children;
+			X11.QueryTree(w, out parent, out children);
+			return children;
+		}
+
+		/// <summary>An untitled window that is its parent's only child is the parent's client
+		/// area (toolkits such as Mono's put one in every control): the object is the parent's.</summary>
+		static bool IsClientArea(IntPtr w)
+		{
+			HWND__* parent = GetParent((HWND__*)w);
+			return parent != null && string.IsNullOrEmpty(X11.GetTitle(w)) && ChildrenOf((IntPtr)parent).Length == 1;
+		}
+
+		static IntPtr ObjectWindow(IntPtr w)
+		{
+			while (IsClientArea(w)) {
+				w = (IntPtr)GetParent((HWND__*)w);
+			}
+			return w;
+		}
 
 		public IntPtr Window { get { return window; } }
 
 		HWND__* Handle { get { return (HWND__*)window; } }
 
+		/// <summary>The windows inside, those of the client area included.</summary>
 		IntPtr[] Children
 		{
 			get
 			{
-				IntPtr parent;
-				IntPtr[] children;
-				X11.QueryTree(window, out parent, out children);
-				return children;
+				IntPtr[] children = ChildrenOf(window);
+				return children.Length == 1 && IsClientArea(children[0]) ? ChildrenOf(children[0]) : children;
 			}
 		}
 

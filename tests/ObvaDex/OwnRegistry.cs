@@ -36,7 +36,7 @@ namespace DocMaker.Tests.ObvaDex
 					"<appSettings><add key=\"Solveto.RegSvc.Url\" value=\"http://127.0.0.1:" + free + "/Regist/RegSvc.asmx\" />"));
 				ProcessStartInfo psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
 					string.Format("\"{0}\" \"{1}\" \"{2}\" -noshadow -parallel none -method \"{3}.{4}\"",
-						Assembly.GetEntryAssembly().Location, dll, config, test.FullName, method));
+						Environment.GetCommandLineArgs()[0], dll, config, test.FullName, method));
 				psi.UseShellExecute = false;
 				psi.RedirectStandardOutput = true;
 				psi.EnvironmentVariables["HOME"] = home;

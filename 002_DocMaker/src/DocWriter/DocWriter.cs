@@ -366,7 +366,8 @@ namespace DocMaker.DocWriter
             foreach ( string name in names )
             {
                 string target = Path.Combine(root, name);
-                if ( Directory.Exists(target) )
+                // The invariant culture (LANG=C under Mono) has an empty name, which is the root itself.
+                if ( name.Length > 0 && Directory.Exists(target) )
                     return target;
             }
 
@@ -377,7 +378,7 @@ namespace DocMaker.DocWriter
         {
             get
             {
-                string exeDirectory = Application.StartupPath;
+                string exeDirectory = System.Windows.Forms.Application.StartupPath;
                 string templatesDirectory = Path.Combine(exeDirectory, "Templates");
                 if (Directory.Exists(templatesDirectory) == false)
                 {
