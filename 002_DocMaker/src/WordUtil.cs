@@ -115,7 +115,7 @@ namespace DocMaker
             catch( Exception ) {
             }
             finally {
-                Marshal.ReleaseComObject(wordapp);
+                if( Marshal.IsComObject(wordapp) ) Marshal.ReleaseComObject(wordapp);
             }
         }
 
@@ -125,6 +125,24 @@ namespace DocMaker
         public static Word.Document CreateDocument()
         {
             return CreateDocument(null);
+        }
+
+        /// <summary>
+        /// テンプレートからドキュメントを作成します。
+        /// </summary>
+        public static Word.Document CreateDocument(string template)
+        {
+            Word.Documents docs = (Word.Documents)WordApplication.Documents;
+            try {
+                // A null or blank template is passed as missing, so Word bases the document on Normal.
+                object missing = Missing.Value;
+                object templ = (template == null || template.Trim() == "") ? missing : template;
+                object visible = true;
+                return docs.Add(ref templ, ref missing, ref missing, ref visible);
+            }
+            finally {
+                if( Marshal.IsComObject(docs) ) Marshal.ReleaseComObject(docs);
+            }
         }
 
         /// <summary>
@@ -150,7 +168,7 @@ namespace DocMaker
             finally {
                 // Only the Documents collection is released here. The returned document belongs to
                 // the caller, who should pass it to Close.
-                Marshal.ReleaseComObject(docs);
+                if( Marshal.IsComObject(docs) ) Marshal.ReleaseComObject(docs);
             }
         }
 
@@ -165,7 +183,7 @@ namespace DocMaker
             object missing = System.Reflection.Missing.Value;
             worddoc.Close(ref save, ref missing, ref missing);
             // The document is released here, so the caller must not touch worddoc after this call.
-            Marshal.ReleaseComObject(worddoc);
+            if( Marshal.IsComObject(worddoc) ) Marshal.ReleaseComObject(worddoc);
         }
 
         /// <summary>
@@ -236,10 +254,10 @@ namespace DocMaker
             finally {
                 // Every COM object obtained here is released. rng is not released, because it
                 // belongs to the caller.
-                Marshal.ReleaseComObject(replaceObject);
-                Marshal.ReleaseComObject(findObject);
-                Marshal.ReleaseComObject(selection);
-                Marshal.ReleaseComObject(app);
+                if( Marshal.IsComObject(replaceObject) ) Marshal.ReleaseComObject(replaceObject);
+                if( Marshal.IsComObject(findObject) ) Marshal.ReleaseComObject(findObject);
+                if( Marshal.IsComObject(selection) ) Marshal.ReleaseComObject(selection);
+                if( Marshal.IsComObject(app) ) Marshal.ReleaseComObject(app);
             }
         }
         
@@ -342,9 +360,9 @@ namespace DocMaker
                 if( String.Compare(path, addinPath, true) == 0 ) {
                     addin.Delete();
                 }
-                Marshal.ReleaseComObject(addin);
+                if( Marshal.IsComObject(addin) ) Marshal.ReleaseComObject(addin);
             }
-            Marshal.ReleaseComObject(addins);
+            if( Marshal.IsComObject(addins) ) Marshal.ReleaseComObject(addins);
         }
 
         #region WordNotFoundException 例外

@@ -20,6 +20,9 @@ namespace DocMakerHook
 
 		static CaptureOptions current;
 
+		// The three [Registry] attributes below wait for ObvaDex.RegistryAttribute to leave ObvaDex's
+		// exclusion list: then drop their "//REG " prefixes (and this comment).
+
 		//REG [Registry(DefaultValue = ScreenCaptureMode.Normal)]
 		public ScreenCaptureMode ScreenCaptureMode = ScreenCaptureMode.Normal;
 

@@ -219,5 +219,39 @@ namespace DocMaker.Tests.DocMakerHook
 			Assert.True(kept.HasImage);
 			Assert.Equal(0, recorder.Options.DisposeUnusedImages(1));
 		}
+
+		static void Xdotool(string args)
+		{
+			using (Process x = Process.Start("xdotool", args))
+				x.WaitForExit();
+			Pump();
+		}
+
+		[Fact]
+		public void RecordingClicksAddsItemsInOrderAndStopEnds()
+		{
+			int changes = 0;
+			recorder.RunningStateChanged += delegate { changes++; };
+			Rectangle r = button.RectangleToScreen(button.ClientRectangle);
+			recorder.Start();
+			Xdotool(string.Format("mousemove {0} {1}", r.X + 20, r.Y + 15));
+			Xdotool("mousedown 1");
+			Xdotool("mouseup 1");
+			Xdotool(string.Format("mousemove {0} {1}", form.Location.X + 280, form.Location.Y + 150));
+			Xdotool("mousedown 3");
+			Xdotool("mouseup 3");
+			recorder.Stop();
+			Assert.False(recorder.IsRunning);
+			Assert.Equal(2, changes);
+			Assert.Equal(2, tree.Nodes.Count);
+			CaptureItem first = recorder.Options.FirstItem;
+			Assert.Equal(CaptureItemType.MouseClick, first.CaptureType);
+			Assert.Equal("Click the OK button.", first.Text);
+			Assert.True(first.HasImage);
+			Assert.Equal(CaptureItemType.MouseClick, first.NextItem.CaptureType);
+			Assert.StartsWith("Right-click", first.NextItem.Text);
+			recorder.Clear();
+			Assert.Equal(0, tree.Nodes.Count);
+		}
 	}
 }

@@ -60,7 +60,7 @@ namespace DocMaker.DocWriter
 		{
 			#region 挿入位置
 			if( caret != null ) {
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( caret );
+				if( System.Runtime.InteropServices.Marshal.IsComObject( caret ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( caret );
 				caret = null;
 			}
 			#endregion
@@ -74,7 +74,7 @@ namespace DocMaker.DocWriter
 
 			#region 項目
 			if( rngItem != null ) {
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( rngItem );
+				if( System.Runtime.InteropServices.Marshal.IsComObject( rngItem ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( rngItem );
 				// When the text range fell back to the item range they share one COM object, so
 				// clearing it here keeps the next block from releasing it a second time.
 				if( rngItemText == rngItem ) {
@@ -86,7 +86,7 @@ namespace DocMaker.DocWriter
 
 			#region 項目テキスト
 			if( rngItemText != null ) {
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( rngItemText );
+				if( System.Runtime.InteropServices.Marshal.IsComObject( rngItemText ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( rngItemText );
 				rngItemText = null;
 			}
 			#endregion
@@ -128,7 +128,7 @@ namespace DocMaker.DocWriter
 				// Makes Word resolve the relative image paths from ImageSubDir against the folder
 				// of the saved document.
 				wordapp.ChangeFileOpenDirectory( dir );
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( wordapp );
+				if( System.Runtime.InteropServices.Marshal.IsComObject( wordapp ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( wordapp );
 			}
 			ResizeImageByProperty = MainForm.IsResizeByProperty( "Word" );
 			if( _mode==PictureMode.Embed ) {
@@ -152,7 +152,7 @@ namespace DocMaker.DocWriter
 				worddoc = WordUtil.OpenDocument( path );
 				// Saves the opened template at once under the chosen file name, so later saves
 				// never overwrite the template file itself.
-				SaveWordDocument();
+				if( FileName!=null ) SaveWordDocument();
 			}
 			else {
 				// 文書テンプレートが指定されていない
@@ -243,8 +243,8 @@ namespace DocMaker.DocWriter
 					}
 				}
 				#endregion
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( pic );
-				System.Runtime.InteropServices.Marshal.ReleaseComObject( inlineShapes );
+				if( System.Runtime.InteropServices.Marshal.IsComObject( pic ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( pic );
+				if( System.Runtime.InteropServices.Marshal.IsComObject( inlineShapes ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( inlineShapes );
 				// Only the temporary file from embed mode is deleted after insertion; linked modes
 				// keep their saved image because the document refers to it.
 				if( fTryDeleteFile ) File.Delete( path );
@@ -274,7 +274,7 @@ namespace DocMaker.DocWriter
 					object end = caret.End;
 					Range rng = worddoc.Range( ref start, ref end );
 					rng.Copy();
-					System.Runtime.InteropServices.Marshal.ReleaseComObject( rng );
+					if( System.Runtime.InteropServices.Marshal.IsComObject( rng ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( rng );
 				}
 			}
 			base.Close();
@@ -342,7 +342,7 @@ namespace DocMaker.DocWriter
 				// On failure the text-only template falls back to the whole item range; release
 				// only a separately created range so the shared object is never released twice.
 				if( rngItemText!=null && rngItem!=rngItemText ) {
-					System.Runtime.InteropServices.Marshal.ReleaseComObject( rngItemText );
+					if( System.Runtime.InteropServices.Marshal.IsComObject( rngItemText ) ) System.Runtime.InteropServices.Marshal.ReleaseComObject( rngItemText );
 				}
 				rngItemText = rngItem;
 			}
