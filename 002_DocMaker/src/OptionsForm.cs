@@ -47,16 +47,16 @@ namespace DocMaker
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = MinimizeBox = ShowInTaskbar = false;
 			StartPosition = FormStartPosition.CenterParent;
-			ClientSize = new Size(470, 330);
-			Tabs.SetBounds(8, 8, 454, 278);
+			ClientSize = new Size(560, 330);
+			Tabs.SetBounds(8, 8, 544, 278);
 			Controls.Add(Tabs);
 			Button ok = new Button(), cancel = new Button();
 			ok.Text = "OK";
-			ok.SetBounds(304, 296, 76, 26);
+			ok.SetBounds(394, 296, 76, 26);
 			ok.Click += new EventHandler(OnOK);
 			cancel.Text = "Cancel";
 			cancel.DialogResult = DialogResult.Cancel;
-			cancel.SetBounds(386, 296, 76, 26);
+			cancel.SetBounds(476, 296, 76, 26);
 			Controls.Add(ok);
 			Controls.Add(cancel);
 			AcceptButton = ok;
@@ -96,7 +96,10 @@ namespace DocMaker
 			Y = 12;
 		}
 
-		/// <summary>Places a control on the current page, after a label when text is given.</summary>
+		/// <summary>
+		/// Places a control on the current page, after a label when text is given (above it for a
+		/// file or folder box).
+		/// </summary>
 		T Add<T>(T c, string text, int width) where T : Control
 		{
 			int x = 12;
@@ -106,7 +109,10 @@ namespace DocMaker
 				l.Text = text;
 				l.SetBounds(x, Y + 3, 170, 20);
 				Page.Controls.Add(l);
-				x = 186;
+				if (c is ReferTextBox)
+					Y += 22;
+				else
+					x = 186;
 			}
 			else if (text != null)
 			{
@@ -120,7 +126,7 @@ namespace DocMaker
 
 		CheckBox AddCheck(string text)
 		{
-			return Add(new CheckBox(), text, 420);
+			return Add(new CheckBox(), text, 500);
 		}
 
 		NumericUpDown AddNumber(string text, int min, int max)
@@ -142,7 +148,7 @@ namespace DocMaker
 
 		FileTextBox AddTemplate(string text, string filter)
 		{
-			FileTextBox t = Add(new FileTextBox(), text, 420);
+			FileTextBox t = Add(new FileTextBox(), text, 500);
 			t.Filter = filter;
 			t.InitialDirectory = DocWriter.DocWriter.TemplateDirectory;
 			return t;
@@ -197,7 +203,7 @@ namespace DocMaker
 					radFolderUser = r;
 			}
 			Y += 76;
-			txtFolder = Add(new FolderTextBox(), null, 420);
+			txtFolder = Add(new FolderTextBox(), null, 500);
 			radFolderUser.CheckedChanged += new EventHandler(OnFolderMethodChanged);
 
 			AddPage("HTML");

@@ -20,17 +20,14 @@ namespace DocMakerHook
 
 		static CaptureOptions current;
 
-		// The three [Registry] attributes below wait for ObvaDex.RegistryAttribute to leave ObvaDex's
-		// exclusion list: then drop their "//REG " prefixes (and this comment).
-
-		//REG [Registry(DefaultValue = ScreenCaptureMode.Normal)]
+		[Registry(DefaultValue = ScreenCaptureMode.Normal)]
 		public ScreenCaptureMode ScreenCaptureMode = ScreenCaptureMode.Normal;
 
 		/// <summary>Initial cursor and highlight switches of new items.</summary>
-		//REG [Registry(DefaultValue = true)]
+		[Registry(DefaultValue = true)]
 		public bool DrawMouseCursor = true;
 
-		//REG [Registry(DefaultValue = true)]
+		[Registry(DefaultValue = true)]
 		public bool HilightControl = true;
 
 		TreeView treeView;

@@ -54,19 +54,19 @@ namespace DocMaker.Tests.ObvaDex
 		static string RegisterWith(string key, out Exception error)
 		{
 			string shown = null;
-			DialogDriver driver;
+			DialogDriver driver = null;
 			using (driver = new DialogDriver(f =>
 			{
 				if (f is Register)
 				{
-					if (shown != null)
+					if (shown != null || driver.Error != null)
 					{
 						f.Close();
 						return false;
 					}
 					DialogDriver.Find(f, "tMail").Text = "user@example.com";
 					DialogDriver.Find(f, "tKey").Text = key;
-					((Button)DialogDriver.Find(f, "bOK")).PerformClick();
+					driver.Click(f, "bOK");
 				}
 				else if (!(f is BusyState))
 				{
@@ -126,7 +126,12 @@ namespace DocMaker.Tests.ObvaDex
 			using (new global::Services.Server(port))
 			using (Form main = new Form())
 			{
-				main.Shown += delegate { throw new InvalidOperationException("capture failed"); };
+				bool failed = false;
+				main.Paint += delegate
+				{
+					if (!failed && (failed = true))
+						throw new InvalidOperationException("capture failed");
+				};
 				using (new DialogDriver(f =>
 				{
 					if (f is AppMessage)

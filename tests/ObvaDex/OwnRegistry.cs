@@ -29,23 +29,28 @@ namespace DocMaker.Tests.ObvaDex
 			Directory.CreateDirectory(home);
 			try
 			{
+				// A runner of its own, in the primary domain (-appdomains denied): its .config is then
+				// the one read, also after the SOAP client has loaded System.Web's configuration.
+				string runner = Environment.GetCommandLineArgs()[0];
+				foreach (string file in Directory.GetFiles(Path.GetDirectoryName(runner), "xunit.*"))
+					File.Copy(file, Path.Combine(home, Path.GetFileName(file)));
 				int free = FreePort();
 				string dll = test.Assembly.Location;
-				string config = Path.Combine(home, "test.config");
-				File.WriteAllText(config, File.ReadAllText(dll + ".config").Replace("<appSettings>",
+				File.WriteAllText(Path.Combine(home, Path.GetFileName(runner) + ".config"), File.ReadAllText(dll + ".config").Replace("<appSettings>",
 					"<appSettings><add key=\"Solveto.RegSvc.Url\" value=\"http://127.0.0.1:" + free + "/Regist/RegSvc.asmx\" />"));
 				ProcessStartInfo psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
-					string.Format("\"{0}\" \"{1}\" \"{2}\" -noshadow -parallel none -method \"{3}.{4}\"",
-						Environment.GetCommandLineArgs()[0], dll, config, test.FullName, method));
+					string.Format("\"{0}\" \"{1}\" -noshadow -appdomains denied -parallel none -method \"{2}.{3}\"",
+						Path.Combine(home, Path.GetFileName(runner)), dll, test.FullName, method));
 				psi.UseShellExecute = false;
 				psi.RedirectStandardOutput = true;
 				psi.EnvironmentVariables["HOME"] = home;
 				psi.EnvironmentVariables[PortVariable] = free.ToString();
 				using (Process p = Process.Start(psi))
 				{
-					string output = p.StandardOutput.ReadToEnd();
-					p.WaitForExit();
-					Assert.True(p.ExitCode == 0 && output.Contains("Total: 1, Errors: 0, Failed: 0"), output);
+					var output = p.StandardOutput.ReadToEndAsync();
+					if (!p.WaitForExit(60000))
+						p.Kill();
+					Assert.True(p.WaitForExit(5000) && p.ExitCode == 0 && output.Result.Contains("Total: 1, Errors: 0, Failed: 0"), output.Result);
 				}
 			}
 			finally
@@ -101,6 +106,23 @@ namespace DocMaker.Tests.ObvaDex
 		public void Dispose()
 		{
 			timer.Dispose();
+		}
+
+		/// <summary>Clicks a button after the tick, so that a modal loop it opens does not hold up the timer.</summary>
+		public void Click(Form form, string name)
+		{
+			Button button = (Button)Find(form, name);
+			form.BeginInvoke((MethodInvoker)delegate
+			{
+				try
+				{
+					button.PerformClick();
+				}
+				catch (Exception e)
+				{
+					Error = e;
+				}
+			});
 		}
 
 		public static Control Find(Form form, string name)

@@ -169,7 +169,8 @@ namespace DocMaker.DocWriter
         protected void Show(string path)
         {
             try {
-                System.Diagnostics.Process.Start(path);
+                // Mono's shell execute opens no viewer for a document or folder: xdg-open does.
+                System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
             } catch (Exception err) {
                 this.MainForm.ShowError("CannotOpenFile", err);
             }
