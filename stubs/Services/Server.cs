@@ -1,4 +1,4 @@
-// Stands in for the vendor's SOAP services: the licence server (Regist/RegSvc.asmx, always refuses) and the RSS feed finder (Rss/RssSvc.asmx).
+// Stands in for the vendor's SOAP services: the licence server (Regist/RegSvc.asmx, always refuses; keeps error reports) and the RSS feed finder (Rss/RssSvc.asmx).
 using System;
 using System.Net;
 using System.Security;
@@ -57,6 +57,8 @@ namespace Services {
 				string path = context.Request.Url.AbsolutePath;
 				if(path.EndsWith("/RegSvc.asmx") && call.LocalName.StartsWith("ValidateUser")) {
 					Send(context.Response, 200, Refuse(call));
+				} else if(path.EndsWith("/RegSvc.asmx") && call.LocalName == "AppMessageXml2") {
+					Send(context.Response, 200, KeepReport(call));
 				} else if(path.EndsWith("/RssSvc.asmx") && call.LocalName == "FindUrls") {
 					Send(context.Response, 200, FindUrls(call));
 				} else {
@@ -92,6 +94,17 @@ namespace Services {
 				+ "<StateDetail>The key cannot be confirmed: no licence server is available.</StateDetail>"
 				+ "<Now>" + XmlConvert.ToString(DateTime.UtcNow, XmlDateTimeSerializationMode.Unspecified) + "</Now><id>0</id>"
 				+ "</" + name + "Result></" + name + "Response>";
+		}
+
+		/// <summary>
+		/// Keeps an error report (the node argument) as a file in the temp folder's
+		/// DocMakerReports folder and answers with no user message.
+		/// </summary>
+		private static string KeepReport(XmlElement call) {
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DocMakerReports");
+			System.IO.Directory.CreateDirectory(folder);
+			System.IO.File.WriteAllText(System.IO.Path.Combine(folder, DateTime.UtcNow.Ticks + ".xml"), call.InnerXml);
+			return "<AppMessageXml2Response xmlns=\"" + call.NamespaceURI + "\" />";
 		}
 
 		/// <summary>

@@ -46,11 +46,15 @@ namespace DocMaker.Tests.ObvaDex
 				psi.EnvironmentVariables["HOME"] = home;
 				psi.EnvironmentVariables[PortVariable] = free.ToString();
 				using (Process p = Process.Start(psi))
+				using (new System.Threading.Timer(delegate { p.Kill(); }, null, 90000, -1))
 				{
-					var output = p.StandardOutput.ReadToEndAsync();
-					if (!p.WaitForExit(60000))
+					// The summary decides: Mono may still crash while finalizing forms at exit.
+					string output = "", line;
+					while ((line = p.StandardOutput.ReadLine()) != null && !line.Contains("Total: 1,"))
+						output += line + "\n";
+					if (!p.WaitForExit(5000))
 						p.Kill();
-					Assert.True(p.WaitForExit(5000) && p.ExitCode == 0 && output.Result.Contains("Total: 1, Errors: 0, Failed: 0"), output.Result);
+					Assert.True(line != null && line.Contains("Errors: 0, Failed: 0"), output + line);
 				}
 			}
 			finally

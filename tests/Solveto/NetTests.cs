@@ -228,9 +228,6 @@ namespace DocMaker.Tests.Solveto
 				Assert.Equal(StateValues.NotMatch, state.State);
 				Assert.Equal(0, state.id);
 				Assert.NotEmpty(state.StateDetail);
-				XmlDocument report = new XmlDocument();
-				report.LoadXml("<error/>");
-				Assert.Throws<SoapException>(() => reg.AppMessageXml2(report.DocumentElement));
 			}
 		}
 	}
