@@ -291,7 +291,7 @@ namespace DocMaker
 
             //スペースキーがあったら。
             if( Application2.IsHiddenKeyPressed ) {
-                Process.Start(startup);
+                Process.Start("xdg-open", "\"" + startup + "\"");
                 return;
             }
 

@@ -191,7 +191,7 @@ namespace DocMaker.Tests.DocMaker
 				{
 					Assert.Equal(full.Width / 2, saved.Width);
 					Assert.Contains(string.Format("<p>{0}. {1}<br>\n<img src=\"{2}\" width=\"{3}\" height=\"{4}\"></p>",
-						step, item.Text, img, saved.Width, saved.Height), html);
+						step, System.Web.HttpUtility.HtmlEncode(item.Text), img, saved.Width, saved.Height), html);
 				}
 				step++;
 			}
@@ -241,6 +241,21 @@ namespace DocMaker.Tests.DocMaker
 				Assert.Equal(ImageFormat.Jpeg, saved.RawFormat);
 				Assert.Equal(full.Size, saved.Size);
 			}
+		}
+
+		[Fact]
+		public void TheSelectedStepGoesToOneImageFile()
+		{
+			if (OwnRegistry.Enter(GetType()) < 0)
+				return;
+			Record();
+			second.MakeVisible();
+			Assert.Equal("", Export("ImageOnly", "chkSelectedItem", Path.Combine(desk, "one.PNG")));
+			// the extension in lower case, as the image options say by default
+			using (Bitmap full = ImageOf(second))
+			using (Image saved = Image.FromFile(Path.Combine(desk, "one.png")))
+				Assert.Equal(full.Size, saved.Size);
+			Assert.Single(Directory.GetFiles(desk));
 		}
 
 		[Fact]

@@ -72,8 +72,9 @@ namespace Solveto.Web.Services.Corp
 		{
 			try
 			{
-				// Starts the URL with the shell's default handler; any failure is ignored.
-				Process.Start( url );
+				// Starts the URL with the desktop's default handler (xdg-open: Mono's shell execute
+				// opens none); any failure is ignored.
+				Process.Start( "xdg-open", "\"" + url + "\"" );
 			}
 			catch ( Exception )
 			{
