@@ -15,6 +15,7 @@ public static unsafe partial class Module
 		public Timer Timer;
 		public tagPOINT Position;
 		public uint Buttons;
+		public HWND__*[] Pressed = new HWND__*[3];
 	}
 
 	static readonly Dictionary<IntPtr, JournalHook> hooks = new Dictionary<IntPtr, JournalHook>();
@@ -78,7 +79,7 @@ public static unsafe partial class Module
 		uint buttons = PointerButtons();
 		if (pt.x != hook.Position.x || pt.y != hook.Position.y) {
 			hook.Position = pt;
-			Send(hook, 0x200, pt); // WM_MOUSEMOVE
+			Send(hook, 0x200, pt, WindowFromPoint(pt)); // WM_MOUSEMOVE
 		}
 		// left, middle, right: X buttons 1, 2, 3
 		uint[] downs = { 0x201, 0x207, 0x204 };
@@ -86,19 +87,24 @@ public static unsafe partial class Module
 			uint bit = 0x100u << i;
 			if ((buttons & bit) != (hook.Buttons & bit)) {
 				hook.Buttons ^= bit;
-				Send(hook, (buttons & bit) != 0 ? downs[i] : downs[i] + 1, pt);
+				// As X's implicit grab does, the release goes to the window that got the press,
+				// even when that window has gone away or the pointer left it.
+				if ((buttons & bit) != 0) {
+					hook.Pressed[i] = WindowFromPoint(pt);
+				}
+				Send(hook, (buttons & bit) != 0 ? downs[i] : downs[i] + 1, pt, hook.Pressed[i]);
 			}
 		}
 	}
 
-	static void Send(JournalHook hook, uint message, tagPOINT pt)
+	static void Send(JournalHook hook, uint message, tagPOINT pt, HWND__* hwnd)
 	{
 		tagEVENTMSG msg;
 		msg.message = message;
 		msg.paramL = (uint)pt.x;
 		msg.paramH = (uint)pt.y;
 		msg.time = (uint)Environment.TickCount;
-		msg.hwnd = WindowFromPoint(pt);
+		msg.hwnd = hwnd;
 		hook.Proc(0, IntPtr.Zero, (IntPtr)(&msg)); // HC_ACTION
 	}
 

@@ -223,7 +223,8 @@ namespace DocMaker.Tests.DocMakerHook
 		static void Xdotool(string args)
 		{
 			using (Process x = Process.Start("xdotool", args))
-				x.WaitForExit();
+				while (!x.WaitForExit(5))
+					Application.DoEvents();
 			Pump();
 		}
 
@@ -235,8 +236,7 @@ namespace DocMaker.Tests.DocMakerHook
 			Rectangle r = button.RectangleToScreen(button.ClientRectangle);
 			recorder.Start();
 			Xdotool(string.Format("mousemove {0} {1}", r.X + 20, r.Y + 15));
-			Xdotool("mousedown 1");
-			Xdotool("mouseup 1");
+			Xdotool("mousedown 1 sleep 0.05 mouseup 1 sleep 0.1 mousedown 1 sleep 0.05 mouseup 1");
 			Xdotool(string.Format("mousemove {0} {1}", form.Location.X + 280, form.Location.Y + 150));
 			Xdotool("mousedown 3");
 			Xdotool("mouseup 3");
@@ -245,13 +245,22 @@ namespace DocMaker.Tests.DocMakerHook
 			Assert.Equal(2, changes);
 			Assert.Equal(2, tree.Nodes.Count);
 			CaptureItem first = recorder.Options.FirstItem;
-			Assert.Equal(CaptureItemType.MouseClick, first.CaptureType);
-			Assert.Equal("Click the OK button.", first.Text);
+			Assert.Equal(CaptureItemType.MouseDoubleClick, first.CaptureType);
+			Assert.Equal("Double-click the OK button.", first.Text);
 			Assert.True(first.HasImage);
 			Assert.Equal(CaptureItemType.MouseClick, first.NextItem.CaptureType);
 			Assert.StartsWith("Right-click", first.NextItem.Text);
 			recorder.Clear();
 			Assert.Equal(0, tree.Nodes.Count);
+		}
+
+		[Fact]
+		public void EditedLabelBecomesTheStepText()
+		{
+			CaptureControlItem item = CaptureButton();
+			typeof(TreeView).GetMethod("OnAfterLabelEdit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(tree, new object[] { new NodeLabelEditEventArgs(item.TreeNode, "Press OK to go on.") });
+			Assert.Equal("Press OK to go on.", item.Text);
 		}
 	}
 }
