@@ -906,9 +906,8 @@ namespace DocMaker
 					}
 					break;
 
-				// The capture hot keys work only while not recording.
+				// The capture hot key works only while not recording.
 				case Keys.PrintScreen:
-				case Keys.Alt | Keys.PrintScreen:
 					if (!Recorder.IsRunning)
 					{
 						CaptureOptions.Capture();

@@ -34,6 +34,11 @@ namespace DocMaker.Tests.Solveto
 				}
 				Assert.Equal(Keys.Pause, pressed);
 				Assert.Equal("", box.Text);
+				pressed = Keys.None;
+				Process.Start("xdotool", "key alt+Print").WaitForExit();
+				for (watch.Restart(); pressed == Keys.None && watch.ElapsedMilliseconds < 5000; System.Threading.Thread.Sleep(10))
+					Application.DoEvents();
+				Assert.Equal(Keys.PrintScreen, pressed);
 			}
 		}
 
