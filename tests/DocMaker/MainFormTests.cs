@@ -88,7 +88,17 @@ namespace DocMaker.Tests.DocMaker
 			TreeView tree = Tree(f);
 			Assert.Equal(2, tree.Nodes.Count);
 			tree.SelectedNode = tree.Nodes[1];
-			Assert.True(Field<CaptureItemPictureBox>(f, "ItemImage").Width > 0);
+			CaptureItemPictureBox box = Field<CaptureItemPictureBox>(f, "ItemImage");
+			int width = box.Width;
+			Assert.True(width > 0);
+			MenuItem view = f.Menu.MenuItems[2];
+			Item(view, "&400%").PerformClick();
+			Assert.InRange(box.Width, 4 * width - 4, 4 * width);
+			Item(view, "&Shrink to Fit").PerformClick();
+			Assert.True(box.Width <= box.Parent.ClientSize.Width && box.Height <= box.Parent.ClientSize.Height);
+			Item(view, "&Shrink to Fit").PerformClick();
+			Item(view, "&100%").PerformClick();
+			Assert.Equal(width, box.Width);
 			Menu.MenuItemCollection menus = f.Menu.MenuItems;
 			MenuItem batch = menus[1].MenuItems[menus[1].MenuItems.Count - 1];
 			Item(batch, "&Uncheck All Steps").PerformClick();
