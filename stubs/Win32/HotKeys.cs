@@ -47,11 +47,13 @@ public static unsafe partial class Module
 			hotKeys.RemoveAll(e => e.Keycode == keycode && e.Mask == mask);
 			IntPtr root = X11.XDefaultRootWindow(hotKeyDisplay);
 			hotKeyError = false;
-			IntPtr old = HotKeyX.XSetErrorHandler(Marshal.GetFunctionPointerForDelegate(hotKeyErrorHandler));
-			foreach (uint locks in lockVariants)
-				HotKeyX.XGrabKey(hotKeyDisplay, keycode, mask | locks, root, false, 1, 1);
-			X11.XSync(hotKeyDisplay, false);
-			HotKeyX.XSetErrorHandler(old);
+			lock (X11.Lock) {	// the error handler is the process's one: X11.Quiet swaps it too
+				IntPtr old = HotKeyX.XSetErrorHandler(Marshal.GetFunctionPointerForDelegate(hotKeyErrorHandler));
+				foreach (uint locks in lockVariants)
+					HotKeyX.XGrabKey(hotKeyDisplay, keycode, mask | locks, root, false, 1, 1);
+				X11.XSync(hotKeyDisplay, false);
+				HotKeyX.XSetErrorHandler(old);
+			}
 			if (hotKeyError) {	// BadAccess: another client holds the key
 				Ungrab(keycode, mask);
 				return 0;
