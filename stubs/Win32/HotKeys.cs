@@ -17,7 +17,7 @@ public static unsafe partial class Module
 	static IntPtr hotKeyDisplay;
 	static Thread hotKeyThread;
 	static bool hotKeyError;
-	static readonly HotKeyX.ErrorHandler hotKeyErrorHandler = OnHotKeyError;
+	static readonly X11.ErrorHandler hotKeyErrorHandler = OnHotKeyError;
 
 	/// <summary>Grabs the key on the whole X display; WM_HOTKEY goes to the window hWnd (a Control)
 	/// on its UI thread. In one process a later registration of the same key takes it over.</summary>
@@ -40,7 +40,7 @@ public static unsafe partial class Module
 				return 0;
 			if (hotKeyDisplay == IntPtr.Zero && (hotKeyDisplay = X11.XOpenDisplay(null)) == IntPtr.Zero)
 				return 0;
-			int keycode = HotKeyX.XKeysymToKeycode(hotKeyDisplay, (IntPtr)keysym);
+			int keycode = X11.XKeysymToKeycode(hotKeyDisplay, (IntPtr)keysym);
 			if (keycode == 0)
 				return 0;
 			UnregisterHotKey(hWnd, id);
@@ -48,11 +48,11 @@ public static unsafe partial class Module
 			IntPtr root = X11.XDefaultRootWindow(hotKeyDisplay);
 			hotKeyError = false;
 			lock (X11.Lock) {	// the error handler is the process's one: X11.Quiet swaps it too
-				IntPtr old = HotKeyX.XSetErrorHandler(Marshal.GetFunctionPointerForDelegate(hotKeyErrorHandler));
+				IntPtr old = X11.XSetErrorHandler(Marshal.GetFunctionPointerForDelegate(hotKeyErrorHandler));
 				foreach (uint locks in lockVariants)
-					HotKeyX.XGrabKey(hotKeyDisplay, keycode, mask | locks, root, false, 1, 1);
+					X11.XGrabKey(hotKeyDisplay, keycode, mask | locks, root, false, 1, 1);
 				X11.XSync(hotKeyDisplay, false);
-				HotKeyX.XSetErrorHandler(old);
+				X11.XSetErrorHandler(old);
 			}
 			if (hotKeyError) {	// BadAccess: another client holds the key
 				Ungrab(keycode, mask);
@@ -84,7 +84,7 @@ public static unsafe partial class Module
 	{
 		IntPtr root = X11.XDefaultRootWindow(hotKeyDisplay);
 		foreach (uint locks in lockVariants)
-			HotKeyX.XUngrabKey(hotKeyDisplay, keycode, mask | locks, root);
+			X11.XUngrabKey(hotKeyDisplay, keycode, mask | locks, root);
 		X11.XSync(hotKeyDisplay, false);
 	}
 
@@ -106,8 +106,8 @@ public static unsafe partial class Module
 						hotKeyThread = null;
 						return;
 					}
-					while (HotKeyX.XPending(hotKeyDisplay) > 0) {
-						HotKeyX.XNextEvent(hotKeyDisplay, ev);
+					while (X11.XPending(hotKeyDisplay) > 0) {
+						X11.XNextEvent(hotKeyDisplay, ev);
 						if (Marshal.ReadInt32(ev) != 2)	// KeyPress
 							continue;
 						uint state = (uint)Marshal.ReadInt32(ev, 8 * IntPtr.Size + 16) & 0x4d;	// Shift|Control|Mod1|Mod4
@@ -136,17 +136,12 @@ public static unsafe partial class Module
 			// the window is gone
 		}
 	}
+}
 
-	static class HotKeyX
-	{
-		const string Lib = "libX11.so.6";
-		public delegate int ErrorHandler(IntPtr display, IntPtr errorEvent);
-
-		[DllImport(Lib)] public static extern int XKeysymToKeycode(IntPtr display, IntPtr keysym);
-		[DllImport(Lib)] public static extern int XGrabKey(IntPtr display, int keycode, uint modifiers, IntPtr grabWindow, bool ownerEvents, int pointerMode, int keyboardMode);
-		[DllImport(Lib)] public static extern int XUngrabKey(IntPtr display, int keycode, uint modifiers, IntPtr grabWindow);
-		[DllImport(Lib)] public static extern IntPtr XSetErrorHandler(IntPtr handler);
-		[DllImport(Lib)] public static extern int XPending(IntPtr display);
-		[DllImport(Lib)] public static extern int XNextEvent(IntPtr display, IntPtr ev);
-	}
+internal static partial class X11
+{
+	[DllImport(Lib)] public static extern int XGrabKey(IntPtr display, int keycode, uint modifiers, IntPtr grabWindow, bool ownerEvents, int pointerMode, int keyboardMode);
+	[DllImport(Lib)] public static extern int XUngrabKey(IntPtr display, int keycode, uint modifiers, IntPtr grabWindow);
+	[DllImport(Lib)] public static extern int XPending(IntPtr display);
+	[DllImport(Lib)] public static extern int XNextEvent(IntPtr display, IntPtr ev);
 }
