@@ -30,10 +30,7 @@ public static unsafe partial class Module
 		}
 		JournalHook hook = new JournalHook();
 		hook.Proc = proc;
-		tagPOINT pt;
-		GetCursorPos(&pt);
-		hook.Position = pt;
-		hook.Buttons = PointerButtons();
+		QueryPointer(out hook.Position, out hook.Buttons);
 		hook.Timer = new Timer();
 		hook.Timer.Interval = 10;
 		hook.Timer.Tick += delegate { PollPointer(hook); };
@@ -59,24 +56,26 @@ public static unsafe partial class Module
 		return IntPtr.Zero;
 	}
 
-	static uint PointerButtons()
+	/// <summary>The pointer's position and its buttons (Button1Mask..Button3Mask) in one query.</summary>
+	static bool QueryPointer(out tagPOINT pt, out uint buttons)
 	{
 		IntPtr root, child;
-		int x, y, wx, wy;
-		uint mask;
+		int wx, wy;
+		bool ok;
 		lock (X11.Lock) {
-			X11.XQueryPointer(X11.Display, X11.Root, out root, out child, out x, out y, out wx, out wy, out mask);
+			ok = X11.XQueryPointer(X11.Display, X11.Root, out root, out child, out pt.x, out pt.y, out wx, out wy, out buttons);
 		}
-		return mask & 0x700; // Button1Mask..Button3Mask
+		buttons &= 0x700;
+		return ok;
 	}
 
 	static void PollPointer(JournalHook hook)
 	{
 		tagPOINT pt;
-		if (GetCursorPos(&pt) == 0) {
+		uint buttons;
+		if (!QueryPointer(out pt, out buttons)) {
 			return;
 		}
-		uint buttons = PointerButtons();
 		if (pt.x != hook.Position.x || pt.y != hook.Position.y) {
 			hook.Position = pt;
 			Send(hook, 0x200, pt, WindowFromPoint(pt)); // WM_MOUSEMOVE
