@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
@@ -34,7 +32,7 @@ namespace DocMaker.Tests.ObvaDex
 				string runner = Environment.GetCommandLineArgs()[0];
 				foreach (string file in Directory.GetFiles(Path.GetDirectoryName(runner), "xunit.*"))
 					File.Copy(file, Path.Combine(home, Path.GetFileName(file)));
-				int free = FreePort();
+				int free = global::DocMaker.Tests.Solveto.Site.FreePort();
 				string dll = test.Assembly.Location;
 				File.WriteAllText(Path.Combine(home, Path.GetFileName(runner) + ".config"), File.ReadAllText(dll + ".config").Replace("<appSettings>",
 					"<appSettings><add key=\"Solveto.RegSvc.Url\" value=\"http://127.0.0.1:" + free + "/Regist/RegSvc.asmx\" />"));
@@ -62,15 +60,6 @@ namespace DocMaker.Tests.ObvaDex
 				Directory.Delete(home, true);
 			}
 			return -1;
-		}
-
-		static int FreePort()
-		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
 		}
 	}
 

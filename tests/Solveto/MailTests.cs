@@ -76,10 +76,7 @@ namespace DocMaker.Tests.Solveto
 			Factory f = new Factory();
 			f.Store.Messages.Add("Subject: a\r\n\r\n.dot\r\n");
 			f.Store.Messages.Add("Subject: b\r\n\r\nno end");
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Site.FreePort();
 			using (Pop3Server server = new Pop3Server(f)) {
 				server.Port = port;
 				server.Start();
