@@ -212,7 +212,9 @@ namespace DocMaker.Tests.DocMaker
 			Run("chmod", "+x " + Path.Combine(bin, "xdg-open"));
 			Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
 			string txt = Path.Combine(desk, "steps.txt");
-			string expected = "1. " + first.Text + "\n2. " + second.Text + "\n";
+			// an edited step text with letters beyond ASCII (Encoding.Default needs the UTF-8 locale)
+			first.UserText = "Caf\u00e9 \u65e5\u672c";
+			string expected = "1. Caf\u00e9 \u65e5\u672c\n2. " + second.Text + "\n";
 
 			Assert.Equal("", Export("TextOnly", "chkAllItems", txt, open: true));
 			Assert.Equal(expected, File.ReadAllText(txt));
