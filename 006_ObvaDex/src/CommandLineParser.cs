@@ -145,6 +145,12 @@ namespace ObvaDex
 			System.Array.Copy(args, startIndex, new_args, oldArgCount, newArgCount);
 
 			_args = new_args;
+			// Read to the end, the index is past the old last argument: step back onto it, so the
+			// next Read moves to the first appended one.
+			if (oldArgCount > 0 && _iarg >= oldArgCount) {
+				_iarg = oldArgCount - 1;
+				_ich = 0;
+			}
 
 			if (fReadToEnd) {
 				ReadToEnd();

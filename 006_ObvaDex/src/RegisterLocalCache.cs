@@ -198,7 +198,7 @@ namespace ObvaDex {
 			if (!IsOfflineKey){
 				return null;		//	オフラインキーでない場合何もしない 通常の認証に回す
 			}
-			if (mode != Mode.RentEveryTime) {
+			if (mode == Mode.RentEveryTime) {
 				throw new ApplicationException(Resources.GetString("RegConfigError"));
 			}
 			OrderState ret = new OrderState();

@@ -107,8 +107,9 @@ namespace DocMaker.Tests.ObvaDex
 				return;
 			StartAsDocMakerDoes();
 			Exception error;
-			RegisterWith("TH2QUC-K3BRWN", out error);
-			Assert.Equal(global::ObvaDex.Resources.GetString("RegConfigError"), error.Message);
+			string shown = RegisterWith("TH2QUC-K3BRWN", out error);
+			Assert.Null(error);
+			Assert.StartsWith(global::ObvaDex.Resources.GetString("RegNoMatch"), shown);
 			Assert.Equal(Register.StateValues.NotRegistered, Register.State);
 			Assert.False(BusyState.IsBusy);
 		}

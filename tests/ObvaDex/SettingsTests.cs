@@ -92,6 +92,10 @@ namespace DocMaker.Tests.ObvaDex
 			Assert.Equal("value", p.GetString('c'));
 			Assert.Equal("inline", p.GetString('d'));
 			Assert.Equal(new[] { "file1", "two words", "-" }, p.Arguments);
+			// appended after the line was read to its end, past a last option
+			CommandLineParser q = new CommandLineParser(config, "prog x -a", true);
+			q.AppendArguments("prog2 a b", true);
+			Assert.Equal(new[] { "x", "a", "b" }, q.Arguments);
 		}
 
 		[Theory]
