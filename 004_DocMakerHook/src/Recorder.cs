@@ -178,6 +178,9 @@ namespace DocMakerHook
 			CaptureControlItem down = LastItem;
 			if (down == null || down.CaptureType != CaptureItemType.MouseDown || down.Button != up.Button)
 			{
+				// A release right after a mouse step, with no press of its own: the press came
+				// too fast to be captured.
+				needSlowerClick |= down != null && down.CaptureType <= CaptureItemType.Drag;
 				return false;
 			}
 			if (up.IsDeltaGreaterThanDrag(down))
@@ -224,8 +227,23 @@ namespace DocMakerHook
 			}
 			try
 			{
+				// A menu that no mouse press or click opened (from the keyboard): its steps are missed.
+				if (type == CaptureItemType.MenuStart && (LastItem == null || LastItem.CaptureType > CaptureItemType.Drag))
+				{
+					needClickMenu = true;
+				}
+				// The window of an end event has often gone already: the step goes on without its
+				// accessible object, as a failed capture does.
+				Accessible accessible = null;
+				try
+				{
+					accessible = Accessible.FromEvent(hwnd, idObject, idChild);
+				}
+				catch (Exception)
+				{
+				}
 				CaptureControlItem item = new CaptureControlItem(type, false);
-				item.Capture(options, hwnd, Accessible.FromEvent(hwnd, idObject, idChild), time);
+				item.Capture(options, hwnd, accessible, time);
 				options.Add(item);
 			}
 			catch (Exception ex)

@@ -48,7 +48,12 @@ public static unsafe partial class Module
 			}
 		}
 
-		public string get_accName(object child) { return X11.GetTitle(window); }
+		/// <summary>The title; null for an untitled window, as MSAA gives no name.</summary>
+		public string get_accName(object child)
+		{
+			string title = X11.GetTitle(window);
+			return title == "" ? null : title;
+		}
 
 		/// <summary>Top-level: window, or pop-up menu when override-redirect; a child with children: client;
 		/// a leaf child: push button when it has a title, else client.</summary>

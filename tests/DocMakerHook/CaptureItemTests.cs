@@ -237,7 +237,8 @@ namespace DocMaker.Tests.DocMakerHook
 			recorder.Start();
 			Xdotool(string.Format("mousemove {0} {1}", r.X + 20, r.Y + 15));
 			Xdotool("mousedown 1 sleep 0.05 mouseup 1 sleep 0.1 mousedown 1 sleep 0.05 mouseup 1");
-			Xdotool(string.Format("mousemove {0} {1}", form.Location.X + 280, form.Location.Y + 150));
+			Point inTree = tree.PointToScreen(new Point(30, 80));
+			Xdotool(string.Format("mousemove {0} {1}", inTree.X, inTree.Y));
 			Xdotool("mousedown 3");
 			Xdotool("mouseup 3");
 			recorder.Stop();
@@ -249,9 +250,27 @@ namespace DocMaker.Tests.DocMakerHook
 			Assert.Equal("Double-click the OK button.", first.Text);
 			Assert.True(first.HasImage);
 			Assert.Equal(CaptureItemType.MouseClick, first.NextItem.CaptureType);
-			Assert.StartsWith("Right-click", first.NextItem.Text);
+			// the tree has no title: MSAA gives no name, and the sentence says so
+			Assert.Equal("Right-click the unnamed client.", first.NextItem.Text);
 			recorder.Clear();
 			Assert.Equal(0, tree.Nodes.Count);
+		}
+
+		[Fact]
+		public void ReleaseWhosePressWasNotCapturedAsksForSlowerClicks()
+		{
+			Rectangle r = button.RectangleToScreen(button.ClientRectangle);
+			Xdotool(string.Format("mousemove {0} {1}", r.X + 20, r.Y + 15));
+			recorder.Start();
+			Xdotool("mousedown 1 sleep 0.05 mouseup 1");
+			Assert.False(recorder.NeedSlowerClick);
+			// pressed while the hook was not looking: the release comes alone after the click
+			recorder.Stop();
+			Xdotool("mousedown 1");
+			recorder.Start();
+			Xdotool("mouseup 1");
+			recorder.Stop();
+			Assert.True(recorder.NeedSlowerClick);
 		}
 
 		[Fact]
