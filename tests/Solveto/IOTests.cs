@@ -65,7 +65,20 @@ namespace DocMaker.Tests.Solveto
 			r.Rollback();
 			r.Close();
 			Assert.Equal("new", File.ReadAllText(path));
-			Assert.False(File.Exists(Path.Combine(dir, "a.tmp")));
+			Assert.False(File.Exists(Path.Combine(dir, "a.txt.tmp")));
+		}
+
+		[Fact]
+		public void TransactionalFilesWithTheSameBaseNameKeepTheirOwnText()
+		{
+			TransactionalFileStream txt = new TransactionalFileStream(Path.Combine(dir, "a.txt"));
+			TransactionalFileStream doc = new TransactionalFileStream(Path.Combine(dir, "a.doc"));
+			Write(txt, "A");
+			Write(doc, "B");
+			txt.Close();
+			doc.Close();
+			Assert.Equal("A", File.ReadAllText(Path.Combine(dir, "a.txt")));
+			Assert.Equal("B", File.ReadAllText(Path.Combine(dir, "a.doc")));
 		}
 
 		[Fact]

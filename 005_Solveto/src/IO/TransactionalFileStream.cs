@@ -16,8 +16,6 @@ namespace Solveto.IO {
         }
         public TransactionalFileStream(FileInfo file) {
             this.file = file;
-            // The temp name only swaps the extension, so "a.txt" and "a.doc" share "a.tmp" and
-            // concurrent writers to either conflict.
             string tmp = TemporaryFilePath;
             Directory.CreateDirectory(this.file.DirectoryName);
             // FileMode.Create truncates a temp file left over from an earlier run.
@@ -126,9 +124,8 @@ namespace Solveto.IO {
 
         private string TemporaryFilePath {
             get {
-                string tmp = Path.ChangeExtension(file.FullName, ".tmp");
-                // A target named "*.tmp" gets "*.tmp.tmp", never itself.
-                return string.Equals(tmp, file.FullName, StringComparison.OrdinalIgnoreCase) ? tmp + ".tmp" : tmp;
+                // "a.txt" becomes "a.txt.tmp", so targets that differ only in extension never share one.
+                return file.FullName + ".tmp";
             }
         }
         private string BackupPath {
