@@ -854,7 +854,8 @@ namespace DocMaker
 				catch (IOException ex)
 				{
 					// Only IOException is handled here; any other exception reaches the click
-					// handler's catch.
+					// handler's catch. The opened writer is closed first, so its file is released.
+					writer.Close();
 					MainForm.ShowError("CannotCreateImageFolder", ex);
 					return false;
 				}

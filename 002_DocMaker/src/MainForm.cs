@@ -906,8 +906,9 @@ namespace DocMaker
 					}
 					break;
 
-				// The capture hot key works only while not recording.
+				// The capture hot keys work only while not recording.
 				case Keys.PrintScreen:
+				case Keys.Alt | Keys.PrintScreen:
 					if (!Recorder.IsRunning)
 					{
 						CaptureOptions.Capture();

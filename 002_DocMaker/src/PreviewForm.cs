@@ -236,12 +236,12 @@ namespace DocMaker
         private void RefreshPreview(object sender, System.EventArgs e)
         {
             // The box is writable only while the text is rebuilt, and it is locked again at the
-            // end even when the build fails.
+            // end.
             rtf.ReadOnly = false;
             rtf.Clear();
 
             // After a failure, the form is closed before the error is shown, and the steps below
-            // still run on the partly filled box.
+            // are skipped: a form closed before it has a window is already disposed.
             try {
                 //プレビュー作成。
                 ExportForm.CreateText(CaptureOptions, rtf, "CreatingPreview", chkShowImage.Checked);
@@ -252,6 +252,7 @@ namespace DocMaker
 
                 //エラー メッセージを表示。
                 MainForm.ShowError("PreviewError", error);
+                return;
             }
 
             // Putting the caret at position 0 makes the preview open at the top instead of the end

@@ -308,6 +308,13 @@ namespace DocMaker.Tests.DocMaker
 			Assert.Contains("3. " + first.Text, shown);
 			Assert.Contains("4. " + second.Text, shown);
 			Assert.Contains("4. " + second.Text, withoutImages);
+
+			// A text that cannot be built (no current main window) is reported, and no preview opens.
+			MainForm.Current = null;
+			using (new DialogDriver(f => { shown = DialogDriver.MessageText(f); f.Close(); return false; }))
+				PreviewForm.ShowPreviewForm(main);
+			MainForm.Current = main;
+			Assert.StartsWith(Resources.GetString("PreviewError"), shown);
 		}
 
 		static int Green(Bitmap bmp)

@@ -84,7 +84,7 @@ namespace DocMaker.Tests.DocMaker
 			f.Location = new System.Drawing.Point(Cursor.Position.X - 100, Cursor.Position.Y - 100);
 			Application.DoEvents();
 			HotKey(f, Keys.PrintScreen);
-			HotKey(f, Keys.PrintScreen);
+			HotKey(f, Keys.Alt | Keys.PrintScreen);
 			TreeView tree = Tree(f);
 			Assert.Equal(2, tree.Nodes.Count);
 			tree.SelectedNode = tree.Nodes[1];

@@ -153,6 +153,12 @@ namespace DocMaker.Tests.DocMaker
 			Dialogs(() => ExportForm.ShowExportForm(main, true), Export(2, "bCopy"), Trial);
 			// The image item's line break stays Word's \v in the text.
 			Assert.Equal("1. " + texts[0] + "\v\r\n2. " + texts[1] + "\v\r\n", Clipboard.GetText());
+			// A document to fill: the steps follow its text, and no file is saved.
+			main.WordDocTemplate = Path.Combine(dir, "manual.doc");
+			File.WriteAllText(main.WordDocTemplate, "Manual\n");
+			Dialogs(() => ExportForm.ShowExportForm(main, true), Export(2, "bCopy"), Trial);
+			Assert.Equal("Manual1. " + texts[0] + "\v\r\n2. " + texts[1] + "\v\r\n", Clipboard.GetText());
+			Assert.Single(Directory.GetFiles(dir, "*.doc"));
 		}
 
 		[Fact]

@@ -38,7 +38,7 @@ namespace DocMaker.Tests.Solveto
 				Process.Start("xdotool", "key alt+Print").WaitForExit();
 				for (watch.Restart(); pressed == Keys.None && watch.ElapsedMilliseconds < 5000; System.Threading.Thread.Sleep(10))
 					Application.DoEvents();
-				Assert.Equal(Keys.PrintScreen, pressed);
+				Assert.Equal(Keys.Alt | Keys.PrintScreen, pressed);
 			}
 		}
 

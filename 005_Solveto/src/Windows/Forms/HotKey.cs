@@ -56,9 +56,10 @@ namespace Solveto.Windows.Forms {
 
 		private void OnHotKey(Message m) {
 			int lParam = (int)m.LParam;
-			// The high word is the key; the low word only repeats the registered modifiers, so
-			// Alt+PrintScreen is reported as PrintScreen.
 			Keys key = (Keys)((lParam >> 16) & 0xffff);
+			if((lParam & MOD_ALT) != 0) key |= Keys.Alt;
+			if((lParam & MOD_CONTROL) != 0) key |= Keys.Control;
+			if((lParam & MOD_SHIFT) != 0) key |= Keys.Shift;
 			if(KeyPress != null) KeyPress(this, new HotKeyEventArgs(key));
 		}
 
