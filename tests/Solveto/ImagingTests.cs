@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using Solveto.Drawing.Imaging;
 using Xunit;
 
@@ -41,6 +42,23 @@ namespace DocMaker.Tests.Solveto
 		public void GrayScaleUsesLuminance()
 		{
 			Assert.Equal(new[] { 0x4C4C4C, 0xFFFFFF }, Convert(ImageEditor.ConvertMode.GrayScale8bpp, 0xFF0000, 0xFFFFFF));
+			// A bottom-up bitmap (negative stride, top row white) keeps its top row on top, and the
+			// converted image saves with no encoder chosen.
+			IntPtr bits = Marshal.AllocHGlobal(8);
+			try {
+				Marshal.WriteInt32(bits, 0, unchecked((int)0xFF000000));
+				Marshal.WriteInt32(bits, 4, -1);
+				string dst = Path.Combine(dir, "up.png");
+				using (ImageEditor ed = new ImageEditor()) {
+					ed.Image = new Bitmap(1, 2, -4, PixelFormat.Format32bppArgb, bits + 4);
+					ed.ConvertTo(ImageEditor.ConvertMode.GrayScale8bpp);
+					ed.Save(dst);
+				}
+				using (Bitmap b = new Bitmap(dst))
+					Assert.Equal(new[] { 0xFFFFFF, 0 }, new[] { b.GetPixel(0, 0).ToArgb() & 0xFFFFFF, b.GetPixel(0, 1).ToArgb() & 0xFFFFFF });
+			} finally {
+				Marshal.FreeHGlobal(bits);
+			}
 		}
 
 		[Fact]

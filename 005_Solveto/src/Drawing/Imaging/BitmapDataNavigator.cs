@@ -90,15 +90,10 @@ namespace Solveto.Drawing.Imaging
 
 		public void Reset()
 		{
-			// Rows are always walked top to bottom: a negative stride means a bottom-up layout, so
-			// start at the last scan line in memory and step forward by the positive stride.
+			// Rows are always walked top to bottom: Scan0 is the top row in either layout, and a
+			// negative stride (bottom-up layout) steps down through memory to the next row.
 			PointerX0 = (byte*)BitmapData.Scan0.ToPointer();
 			StrideY = BitmapData.Stride;
-			if (StrideY < 0)
-			{
-				PointerX0 += StrideY * (Height - 1);
-				StrideY = -StrideY;
-			}
 			// Both positions start one before the first row and pixel, so the first MoveToNextY
 			// and MoveToNextX land on pixel (0, 0).
 			X = Y = -1;

@@ -132,7 +132,8 @@ namespace Solveto.Drawing.Imaging {
         public ImageCodecInfo SaveEncoder {
             get {
                 // With no encoder chosen, saving falls back to the encoder of the format the image
-                // was loaded in, which throws NotSupportedException if GDI+ has no encoder for it.
+                // was loaded in (PNG for an in-memory bitmap, such as ConvertTo or a PixelFormat change
+                // makes), which throws NotSupportedException if GDI+ has no encoder for it.
                 if (_saveEncoder == null)
                     return this.GetRawFormatEncoder();
                 return _saveEncoder;
@@ -303,7 +304,8 @@ namespace Solveto.Drawing.Imaging {
         }
 
         public ImageCodecInfo GetRawFormatEncoder() {
-            return GetEncoderInfo(ImageOrThrow.RawFormat.Guid);
+            // An in-memory bitmap has no encoder of its own and takes PNG's, as Image.Save(path) does.
+            return GetEncoderInfo(Is(ImageFormat.MemoryBmp) ? ImageFormat.Png.Guid : ImageOrThrow.RawFormat.Guid);
         }
         public static ImageCodecInfo GetEncoderInfo(int index) {
             ImageCodecInfo[] codecs = ImageCodecInfo.GetImageEncoders();
