@@ -1,5 +1,5 @@
 /* Stand-in for the Windows DLL functions the project's own code imports: oleacc GetRoleText,
-   shell32 InetIsOffline and kernel32 GetLongPathName (mapped by <dllmap> in each .dll.config). */
+   url.dll InetIsOffline and kernel32 GetLongPathName (mapped by <dllmap> in each .dll.config). */
 #include <string.h>
 #include <sys/stat.h>
 #include <ifaddrs.h>

@@ -7,9 +7,9 @@ namespace Solveto.Win32
 		#region W32 API
 
 		/// <summary>
-		/// Windows shell export that reports whether the system is set to offline.
+		/// Windows export (url.dll) that reports whether the system is set to offline.
 		/// </summary>
-		[DllImport("shell32.dll")]
+		[DllImport("url.dll")]
 		public extern static bool InetIsOffline(uint dwFlags);
 
 		#endregion
