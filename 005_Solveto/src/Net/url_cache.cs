@@ -96,12 +96,15 @@ namespace Solveto.Net {
 
 			//ファイルへ保存
 			FileStream fout = new FileStream(LocalPath, FileMode.Create);
-			if(buffer != null) {
-				buffer.WriteTo(fout);
-			} else {
-				loader.WriteResponseTo(fout);
+			try {
+				if(buffer != null) {
+					buffer.WriteTo(fout);
+				} else {
+					loader.WriteResponseTo(fout);
+				}
+			} finally {
+				fout.Close();
 			}
-			fout.Close();
 
 			//コミット
 			System.Net.HttpWebResponse httpResponse = response as System.Net.HttpWebResponse;
@@ -146,10 +149,11 @@ namespace Solveto.Net {
 				hash[OriginalUri.AbsoluteUri] = 1;
 			}
 
-			// Only HTML pages that are asked to follow links are buffered, using 64 KB to start.
-			MemoryStream buffer =
-				 IsHtml && type != FileType.None ? new MemoryStream(64 * 1024) : null;
+			MemoryStream buffer = null;
 			try {
+				// Only HTML pages that are asked to follow links are buffered, using 64 KB to start.
+				// IsHtml fetches the response, so a failed request is recorded below too.
+				buffer = IsHtml && type != FileType.None ? new MemoryStream(64 * 1024) : null;
 				//本体のキャッシュ
 				Cache(buffer);
 			} catch(Exception err) {
@@ -378,6 +382,10 @@ namespace Solveto.Net {
 				uint entrysize = cachebuffersize;
 				IntPtr entry = WinInet.FindFirstUrlCacheEntry(null, cacheinfo, ref entrysize);
 				if(entry == IntPtr.Zero) {
+					// An empty cache or history has no first entry: the listing is empty.
+					if(Win32Error.GetLastWin32Error() == Win32Error.Code.ERROR_NO_MORE_ITEMS) {
+						return;
+					}
 					throw new Win32Exception();
 				}
 				try {

@@ -14,6 +14,7 @@ namespace Solveto.Win32
 		{
 			ERROR_FILE_EXISTS = 80,
 			ERROR_INSUFFICIENT_BUFFER = 122,
+			ERROR_NO_MORE_ITEMS = 259,
 		}
 
 		/// <summary>The Win32 code sits in the low 16 bits of the exception's HRESULT.</summary>

@@ -201,7 +201,7 @@ namespace Solveto.Web.Mail {
 				var s = err.Message;
 				// 最初のLF/CRで切る
 				int p1 = s.IndexOf('\r'), p2 = s.IndexOf('\n');
-				if (0 <= p2 && p2 < p1) {
+				if (0 <= p2 && (p1 < 0 || p2 < p1)) {
 					p1 = p2;
 				}
 				if (0 <= p1) {
