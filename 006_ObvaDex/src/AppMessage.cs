@@ -354,8 +354,8 @@ namespace ObvaDex
 				{
                     // A missing key or value throws and yields null, so "IE" is then written as an
                     // empty element.
-                    RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
-                    return registryKey.GetValue("Version").ToString();
+                    using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer"))
+                        return registryKey.GetValue("Version").ToString();
 				}
 				catch
 				{

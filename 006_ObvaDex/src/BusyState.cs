@@ -130,9 +130,9 @@ namespace ObvaDex
 			lText.Text = text;
 			if (progressMax <= 0) {
 				_ProgressBar.Visible = false;
-				// With no bar, the window is cut at the bar's top, 64, so the empty strip below
-				// the message is not shown.
-				this.Height = _ProgressBar.Top;
+				// With no bar, the client area is cut at the bar's top, 64, so the empty strip
+				// below the message is not shown.
+				this.ClientSize = new Size(this.ClientSize.Width, _ProgressBar.Top);
 			}
 			else {
 				_ProgressBar.Maximum = progressMax;

@@ -181,11 +181,20 @@ namespace ObvaDex {
 			if (!IsAttached) {
 				throw new System.NullReferenceException("ComLateBindObject is already released");
 			}
-			return _type.InvokeMember(name, 
+			// The argument is marked by-ref, and the value the method writes back is returned in arg.
+			object[] args = new object[1]{arg};
+			System.Reflection.ParameterModifier byRef = new System.Reflection.ParameterModifier(1);
+			byRef[0] = true;
+			object result = _type.InvokeMember(name, 
 				System.Reflection.BindingFlags.InvokeMethod,
 				null,
 				_object,
-				new object[1]{arg});
+				args,
+				new System.Reflection.ParameterModifier[1]{byRef},
+				null,
+				null);
+			arg = args[0];
+			return result;
 		}
 
 		/// <summary>

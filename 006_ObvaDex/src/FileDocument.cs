@@ -57,6 +57,7 @@ namespace ObvaDex
 		}
 		public virtual void NewFile() {
 			IsDirty = false;
+			FileName = null;
 		}
 		public void OpenFile(object sender, System.EventArgs e) {
 			OpenFile(FindForm(sender));

@@ -48,9 +48,10 @@ namespace ObvaDex {
 					Form.Closed -= new EventHandler(OnFormClosed);
 					Form.LocationChanged -= new EventHandler(OnClientRectangleChanged);
 					Form.SizeChanged -= new EventHandler(OnClientRectangleChanged);
+					Form.Disposed -= new EventHandler(OnFormDisposed);
 
-					// SystemEvents is static and holds this handler until it is removed, which
-					// also keeps this saver reachable after its form closes.
+					// SystemEvents is static and holds this handler until it is removed, so it is
+					// removed when the form is disposed.
 					SystemEvents.DisplaySettingsChanged -= new EventHandler(OnDisplaySettingsChanged);
 				}
 
@@ -61,6 +62,7 @@ namespace ObvaDex {
 					Form.Closed += new EventHandler(OnFormClosed);
 					Form.LocationChanged += new EventHandler(OnClientRectangleChanged);
 					Form.SizeChanged += new EventHandler(OnClientRectangleChanged);
+					Form.Disposed += new EventHandler(OnFormDisposed);
 
 					SystemEvents.DisplaySettingsChanged += new EventHandler(OnDisplaySettingsChanged);
 				}
@@ -69,6 +71,7 @@ namespace ObvaDex {
 
 		private void OnFormLoad(object sender, EventArgs e) { Load(); }
 		private void OnFormClosed(object sender, EventArgs e) { Save(); }
+		private void OnFormDisposed(object sender, EventArgs e) { Form = null; }
 		private void OnClientRectangleChanged(object sender, EventArgs e) {
 			SaveStates();
 		}

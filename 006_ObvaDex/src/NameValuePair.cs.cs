@@ -4,6 +4,8 @@ namespace ObvaDex {
 	public class NameValuePair {
 		public string Name;
 		public object Value;
+		// Set on the entry that Create(ComboBox, string) appends for an unmatched value.
+		bool Phantom;
 
 		static char[] Separators = new char[]{'\t'};
 		public NameValuePair(string text) {
@@ -76,9 +78,9 @@ namespace ObvaDex {
 					foundChoice = true;
 					list.SelectedIndex = i;
 				} else if (i == (count - 1)) { // last
-					// A last item whose name equals its value is taken as an entry appended by an
-					// earlier call and removed, so repeated calls do not pile up unmatched values.
-					if (nvp.Name == (string)nvp.Value) { // phantom
+					// A last item appended by an earlier call for an unmatched value is removed, so
+					// repeated calls do not pile up unmatched values.
+					if (nvp.Phantom) { // phantom
 						items.Remove(item);
 						count--;
 					}
@@ -86,7 +88,7 @@ namespace ObvaDex {
 			}
 
 			if (!foundChoice && (selectedValue != null)) {
-				items.Add(new NameValuePair(selectedValue));
+				items.Add(new NameValuePair(selectedValue) { Phantom = true });
 				list.SelectedIndex = count;
 			}
 		}

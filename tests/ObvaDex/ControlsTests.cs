@@ -23,6 +23,12 @@ namespace DocMaker.Tests.ObvaDex
 			NameValuePair.Create(combo, "1");	// the entry added before goes again
 			Assert.Equal(new object[] { 2, "1" }, new object[] { combo.Items.Count, NameValuePair.GetSelectedValue(combo) });
 
+			ComboBox sizes = new ComboBox();
+			sizes.Items.AddRange(new object[] { "Small", "Large", "Huge" });	// no tab: each name is its value
+			NameValuePair.Create(sizes, "Small");
+			NameValuePair.Create(sizes, "Large");
+			Assert.Equal(3, sizes.Items.Count);
+
 			ListBox list = new ListBox();
 			list.Items.AddRange(new object[] { "Light\tL", "Dark\tD" });
 			NameValuePair.Create(list, "D");
@@ -70,6 +76,8 @@ namespace DocMaker.Tests.ObvaDex
 				Assert.True(file.MenuItems[2].Enabled && file.MenuItems[3].Enabled);
 				file.MenuItems[2].PerformClick();	// Save
 				Assert.Equal(new object[] { "report.txt", false }, new object[] { doc.Saved, doc.IsDirty });
+				file.MenuItems[0].PerformClick();	// New: the next Save asks for a name
+				Assert.Null(doc.FileName);
 
 				bool closed = false;
 				form.Closed += delegate { closed = true; };
@@ -131,6 +139,14 @@ namespace DocMaker.Tests.ObvaDex
 			BusyState.End();
 			Assert.False(BusyState.IsBusy);
 			Assert.True(outer.IsDisposed);
+			BusyState plain = BusyState.Begin("Checking", 0);	// no bar: the window ends at its top
+			Assert.Equal(plain.ProgressBar.Top, plain.ClientSize.Height);
+			BusyState.End();
+		}
+
+		class Counter
+		{
+			public void Bump(ref int n) { n++; }
 		}
 
 		[Fact]
@@ -141,6 +157,9 @@ namespace DocMaker.Tests.ObvaDex
 			Assert.Equal(4, o.GetProperty("Length"));
 			o.SetProperty("Length", 3);
 			Assert.Equal("abc", o.InvokeMethod("ToString"));
+			object n = 1;
+			new ComLateBindObject(new Counter()).InvokeMethod("Bump", ref n);
+			Assert.Equal(2, n);
 			o.Dispose();
 			Assert.False(o.IsAttached);
 			Assert.Throws<NullReferenceException>(() => o.InvokeMethod("ToString"));
