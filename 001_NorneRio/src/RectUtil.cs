@@ -20,7 +20,7 @@ namespace NorneRio {
 						        /// <summary>
 						        /// Performs the same writes as CopyRect.
 						        /// </summary>
-						        public static unsafe void dx(tagRECT* prc, ref Rectangle rc) {
+						        public static unsafe void ToNativeRect(tagRECT* prc, ref Rectangle rc) {
 						            *(int*)(prc) = rc.Left;
 						            *(int*)((IntPtr)prc + 0x04) = rc.Top;
 						            *(int*)((IntPtr)prc + 0x08) = rc.Right;
@@ -42,7 +42,7 @@ namespace NorneRio {
 						        /// <summary>
 						        /// Performs the same reads as ConvertRect.
 						        /// </summary>
-						        public static unsafe Rectangle dy(tagRECT* prc) {
+						        public static unsafe Rectangle FromNativeRect(tagRECT* prc) {
 						            return Rectangle.FromLTRB(
 						                *(int*)((IntPtr)prc + 0x00000),
 						                *(int*)((IntPtr)prc + 0x00004),
