@@ -9,15 +9,15 @@ namespace NorneRio {
 														/// as the CRT's _controlfp does.
 														/// </summary>
 														public static uint Set(uint value, uint mask) {
-																			uint oldvalue;
+																			uint controlWord;
 
 																			try {
-																											oldvalue = Module._controlfp71(value, mask);
+																											controlWord = Module._controlfp71(value, mask);
 																			} catch (DllNotFoundException) {
-																											oldvalue = Module._controlfp70(value, mask);
+																											controlWord = Module._controlfp70(value, mask);
 																			}
 
-																			return oldvalue;
+																			return controlWord;
 														}
 
 														/// <summary>
