@@ -45,11 +45,11 @@ namespace DocMakerHook
 		/// <summary>Adds the message box around the target, which MSAA does not name.</summary>
 		void AddAccessibleItems()
 		{
-			ControlInfo windowA = Target.FindWindowA();
-			string text = windowA == null ? null : windowA.MessageBoxText;
+			ControlInfo window = Target.FindWindow();
+			string text = window == null ? null : window.MessageBoxText;
 			if (text != null)
 			{
-				AddAccessibleItem(new AccessibleItem(AccessibleItem.MsgBox, windowA.Text));
+				AddAccessibleItem(new AccessibleItem(AccessibleItem.MsgBox, window.Text));
 			}
 		}
 

@@ -613,22 +613,22 @@ namespace DocMakerHook
 					phrase = generator.MenuPopupEnd();
 					break;
 				case CaptureItemType.DialogStart:
-					ControlInfo windowA = Target.FindWindowA();
+					ControlInfo window = Target.FindWindow();
 					
 					string text;
 					bool fMessageBox = false;
 					
-					if (windowA != null)
+					if (window != null)
 					{
-						text = windowA.MessageBoxText;
+						text = window.MessageBoxText;
 						if (text != null)
 						{
 							fMessageBox = true;
 							phrase = text;
 						}
-						else if (windowA.Text != null && windowA.Text.Length > 0)
+						else if (window.Text != null && window.Text.Length > 0)
 						{
-							phrase = windowA.Text;
+							phrase = window.Text;
 						}
 					}
 					phrase = generator.DialogStart(phrase, fMessageBox);

@@ -284,7 +284,7 @@ namespace DocMakerHook
 		}
 
 		/// <summary>The enclosing dialog or top-level window.</summary>
-		public ControlInfo FindWindowA()
+		public ControlInfo FindWindow()
 		{
 			ControlInfo c = this;
 			while (c.parent != null && c.parent.hWnd != null)
