@@ -372,18 +372,18 @@ namespace DocMakerHook
 			// The absolute difference between the two mouse positions is compared per axis with
 			// the system metric. It counts as "greater" if either axis goes beyond it; a move of
 			// exactly the metric does not.
-			Size delta = new Size(item.MouseLocation);			
-			Point delta2 = MouseLocation - delta;
+			Size itemLocation = new Size(item.MouseLocation);			
+			Point delta = MouseLocation - itemLocation;
 
-			if (delta2.X < 0)
+			if (delta.X < 0)
 			{
-				delta2.X = - delta2.X;
+				delta.X = - delta.X;
 			}
-			if (delta2.Y < 0)
+			if (delta.Y < 0)
 			{
-				delta2.Y = - delta2.Y;
+				delta.Y = - delta.Y;
 			}
-			return !(delta2.X <= Module.GetSystemMetrics(smx) && delta2.Y <= Module.GetSystemMetrics(smy));
+			return !(delta.X <= Module.GetSystemMetrics(smx) && delta.Y <= Module.GetSystemMetrics(smy));
 		}
 
 		public bool IsDeltaGreaterThanDrag(CaptureItem item)
