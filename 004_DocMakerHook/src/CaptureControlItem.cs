@@ -770,8 +770,8 @@ namespace DocMakerHook
 				{
 					dc.SelectObject(Module.GetStockObject(HOLLOW_BRUSH));
 					int penWidth = 4;
-					HPEN__* pen = Module.CreatePen(0, penWidth, (uint) 0xff);
-					void* old = dc.SelectObject((void*)pen);
+					HPEN__* pen = Module.CreatePen(0, penWidth, 0xff);
+					void* old = dc.SelectObject(pen);
 					
 					if (Hilight != null)
 					{
@@ -794,7 +794,7 @@ namespace DocMakerHook
 					// The previous pen is selected back in before the created pen is deleted,
 					// because GDI objects should not be deleted while still selected.
 					dc.SelectObject(old);
-					Module.DeleteObject((void*)pen);
+					Module.DeleteObject(pen);
 				}
 				if (DrawMouseCursor)
 				{
@@ -813,9 +813,7 @@ namespace DocMakerHook
 				{
 					opt.DrawWaterMark(dc, Window.WindowRectangle);
 				}
-				Rectangle rect = dc.AreaRectangle;
-
-				imgobj.ImageRectangle = rect;
+				imgobj.ImageRectangle = dc.AreaRectangle;
 				imgobj.Image = dc.CreateImage();
 			}
 			return imgobj;	
