@@ -106,7 +106,7 @@ namespace DocMakerHook
 				targetName = generator.GetTargetName(AccessibleItems, out TargetParentName);
 				// This situation happens 
 				// when the user clicks on a button using keyboard
-				if (CaptureMethod == 0)
+				if (CaptureMethod == CaptureMethod.None)
 				{
 					CaptureMethod = CaptureMethod.Accessible;
 				}
