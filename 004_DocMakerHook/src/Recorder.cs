@@ -217,12 +217,12 @@ namespace DocMakerHook
 			CaptureItemType type;
 			switch (eventId)
 			{
-			case 0x04: type = CaptureItemType.MenuStart; break;
+			case EVENT_SYSTEM_MENUSTART: type = CaptureItemType.MenuStart; break;
 			case 0x05: type = CaptureItemType.MenuEnd; break;
 			case 0x06: type = CaptureItemType.MenuPopupStart; break;
 			case 0x07: type = CaptureItemType.MenuPopupEnd; break;
 			case 0x10: type = CaptureItemType.DialogStart; break;
-			case 0x11: type = CaptureItemType.DialogEnd; break;
+			case EVENT_SYSTEM_DIALOGEND: type = CaptureItemType.DialogEnd; break;
 			default: return;
 			}
 			try
