@@ -471,12 +471,12 @@ namespace DocMakerHook
 
 		public override bool DisposeImage()
 		{
-			bool f = false;
+			bool disposed = false;
 			foreach (TreeNode n in TreeNode.Nodes)
 			{
-				f |= ItemFromNode(n).DisposeImage();
+				disposed |= ItemFromNode(n).DisposeImage();
 			}
-			return f;
+			return disposed;
 		}
 
 		public override ImageObjects CreateImageObjects(CaptureOptions options, bool fForPrint)

@@ -204,12 +204,12 @@ namespace DocMakerHook
 
 		public bool DisposeImageRecursive()
 		{
-			bool f = false;
+			bool disposed = false;
 			for (ControlInfo c = this; c != null; c = c.parent)
 			{
-				f |= c.DisposeImage();
+				disposed |= c.DisposeImage();
 			}
-			return f;
+			return disposed;
 		}
 
 		public void Dispose()
