@@ -224,7 +224,7 @@ namespace DocMakerHook
 
 		public unsafe void Capture(tagEVENTMSG * pmsg)
 		{
-			Time = (uint) pmsg->time;
+			Time = pmsg->time;
 			Capture(pmsg->hwnd);
 		}
 
