@@ -73,7 +73,7 @@ namespace Solveto.Net {
 
 		private void Cache(MemoryStream buffer) {
 			WebLoader loader = this.WebLoader;
-			System.Net.WebResponse response = (System.Net.WebResponse)loader.GetResponse();
+			System.Net.WebResponse response = loader.GetResponse();
 			// For HTML the body is read into memory first so it can be parsed afterwards for
 			// linked files and then written to the cache file from that copy.
 			if(buffer != null) {
@@ -211,8 +211,8 @@ namespace Solveto.Net {
 			Uri uri;
 			// Open reuses this instance's loader for every link, so after the loop it no longer
 			// points at the page.
-			foreach(XmlNode href_ in nodes) {
-				href = href_.Value;
+			foreach(XmlNode node in nodes) {
+				href = node.Value;
 				try {
 					uri = new Uri(baseUri, href, true);
 					//キャッシュ
