@@ -80,10 +80,10 @@ namespace Solveto.Net {
 				req.PreAuthenticate = other.PreAuthenticate;
 				req.Proxy = other.Proxy;
 				req.Timeout = other.Timeout;
-				HttpWebRequest req1 = req as HttpWebRequest;
-				HttpWebRequest other1 = other as HttpWebRequest;
-				if(req1 != null && other1 != null) {
-					req1.UserAgent = other1.UserAgent;
+				HttpWebRequest httpReq = req as HttpWebRequest;
+				HttpWebRequest httpOther = other as HttpWebRequest;
+				if(httpReq != null && httpOther != null) {
+					httpReq.UserAgent = httpOther.UserAgent;
 				}
 			} else {
 				// The first request of a loader gets the default proxy and a 60 second timeout.
@@ -347,15 +347,15 @@ namespace Solveto.Net {
 			}
 			// External DTDs and entities are never fetched while parsing.
 			reader.XmlResolver = null;
-			XmlValidatingReader reader1 = new XmlValidatingReader(reader);
-			reader1.ValidationType = ValidationType.None;
-			reader1.XmlResolver = null;
+			XmlValidatingReader validatingReader = new XmlValidatingReader(reader);
+			validatingReader.ValidationType = ValidationType.None;
+			validatingReader.XmlResolver = null;
 			try {
-					return new XPathDocument(reader1);
+					return new XPathDocument(validatingReader);
 			} finally {
 				// Readers are closed from the outermost wrapper inward, then the underlying
 				// stream.
-				reader1.Close();
+				validatingReader.Close();
 				reader.Close();
 				if(autoCorrectedInput != null) autoCorrectedInput.Close();
 				input.Close();
@@ -386,14 +386,14 @@ namespace Solveto.Net {
 			} else {
 				reader = new XmlTextReader(input);
 			}
-			XmlValidatingReader reader1 = new XmlValidatingReader(reader);
-			reader1.ValidationType = ValidationType.None;
-			reader1.XmlResolver = null;
+			XmlValidatingReader validatingReader = new XmlValidatingReader(reader);
+			validatingReader.ValidationType = ValidationType.None;
+			validatingReader.XmlResolver = null;
 			doc.XmlResolver = null;
 			try {
-					doc.Load(reader1);
+					doc.Load(validatingReader);
 			} finally {
-				reader1.Close();
+				validatingReader.Close();
 				reader.Close();
 				if(autoCorrectedInput != null) autoCorrectedInput.Close();
 				input.Close();
@@ -431,7 +431,7 @@ namespace Solveto.Net {
 		/// under it.
 		/// </summary>
 		private const string XPathRssLink = "head/link[@rel='alternate' and @type='application/rss+xml']/@href";
-		private const string XPathRssLink0 = "head/link[@rel='alternate' and @type='text/xml']/@href";
+		private const string XPathXmlLink = "head/link[@rel='alternate' and @type='text/xml']/@href";
 		/// <summary>
 		/// Matches when the first ".xml", ".rss" or ".rdf" ends the href. "feed.xml" matches,
 		/// "feed.xml?x=1" does not. The check is case-sensitive.
@@ -449,7 +449,7 @@ namespace Solveto.Net {
 			// 1. Points to RSS explicitly: link @rel=alternate & @type=application/rss+xml  
 			XmlNode feed = RssAutoDiscoveryForHtml(html, XPathRssLink, true, true);
 			if(feed != null) return feed;
-			feed = RssAutoDiscoveryForHtml(html, XPathRssLink0, true, true);
+			feed = RssAutoDiscoveryForHtml(html, XPathXmlLink, true, true);
 			if(feed != null) return feed;
 			
 			// 2.1. Examine URL extension: a @href ~ *.xml, *.rss, *.rdf & rss feed
