@@ -92,8 +92,7 @@ namespace Solveto.Drawing.Imaging
 			{
 				if (Array.IndexOf(img.PropertyIdList, (int)tag) < 0)
 					return null;
-				PropertyItem item = img.GetPropertyItem((int)tag);
-				return item;
+				return img.GetPropertyItem((int)tag);
 			}
 			catch (ArgumentException)
 			{

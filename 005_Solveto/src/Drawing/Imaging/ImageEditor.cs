@@ -383,7 +383,7 @@ namespace Solveto.Drawing.Imaging {
             // Rotates the pixels in place and drops the orientation tag, so viewers do not rotate
             // the result again.
             image.RotateFlip(flipType);
-            image.RemovePropertyItem(0x112);
+            image.RemovePropertyItem((int)Exif.Tag.Orientation);
             this.OnImageChanged();
         }
 
@@ -411,7 +411,7 @@ namespace Solveto.Drawing.Imaging {
             // Property 0x112 is the EXIF Orientation tag; it is removed only when a transform is
             // applied, so viewers do not rotate the already-rotated result again.
             if (e != null)
-                image.RemovePropertyItem(0x112);
+                image.RemovePropertyItem((int)Exif.Tag.Orientation);
             // Saves with the image's original encoder so the JPEG transform parameters apply.
             image.Save(path, GetRawFormatEncoder(), e);
         }
