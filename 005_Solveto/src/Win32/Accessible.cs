@@ -26,7 +26,7 @@ namespace Solveto.Win32
 			StringBuilder sb = new StringBuilder( 256 );
 			
 			// A return of 0 means no text was produced, and null is returned.
-			if ( GetRoleText( (uint)(int)role, sb, (uint)sb.Capacity ) == 0 )
+			if ( GetRoleText( (uint)role, sb, (uint)sb.Capacity ) == 0 )
 				return null;
 
 			return sb.ToString();
