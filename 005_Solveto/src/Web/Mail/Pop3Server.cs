@@ -145,7 +145,7 @@ namespace Solveto.Web.Mail {
 				}// 例外処理
 				catch (System.Net.Sockets.SocketException ex) {
 					int error = ex.ErrorCode;
-					if (error != 10004/*WSAEINTR*/) {
+					if (error != (int)System.Net.Sockets.SocketError.Interrupted) {
 						// 割込み以外はリスニングを終える (再スローはプロセスを終わらせる)
 						return;
 					}
@@ -210,7 +210,7 @@ namespace Solveto.Web.Mail {
 				}// WSAEINTRは無視する
 				catch (System.ComponentModel.Win32Exception e) {
 					int error = e.NativeErrorCode;
-					if (error == 10004/*WSAEINTR*/) {
+					if (error == (int)System.Net.Sockets.SocketError.Interrupted) {
 						// 割込みは無視する
 					} else {
 						throw;
