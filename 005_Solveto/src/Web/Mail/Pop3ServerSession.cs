@@ -25,15 +25,15 @@ namespace Solveto.Web.Mail {
 		/// The Handler setter builds the stream, reader and writer; the NetworkStream owns the
 		/// socket.
 		/// </summary>
-		public Pop3ServerSession(Socket socket, IMessageStoreFactory store) {
+		public Pop3ServerSession(Socket socket, IMessageStoreFactory factory) {
 			if (socket == null) {
 				throw new ArgumentNullException("Socket");
 			}
 			this.Handler = socket;
-			if (store == null) {
+			if (factory == null) {
 				throw new ArgumentException("MessageStoreFactory");
 			}
-			this.MessageStoreFactory = store;
+			this.MessageStoreFactory = factory;
 		}
 
 		public void Dispose() {
@@ -200,12 +200,12 @@ namespace Solveto.Web.Mail {
 				this.Write(ErrorPrefix);
 				var s = err.Message;
 				// 最初のLF/CRで切る
-				int p1 = s.IndexOf('\r'), p2 = s.IndexOf('\n');
-				if (0 <= p2 && (p1 < 0 || p2 < p1)) {
-					p1 = p2;
+				int end = s.IndexOf('\r'), lf = s.IndexOf('\n');
+				if (0 <= lf && (end < 0 || lf < end)) {
+					end = lf;
 				}
-				if (0 <= p1) {
-					s = s.Substring(0, p1);
+				if (0 <= end) {
+					s = s.Substring(0, end);
 				}
 				WriteLine(s);
 			}
