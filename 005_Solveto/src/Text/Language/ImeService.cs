@@ -151,7 +151,7 @@ namespace Solveto.Text.Language {
 			if (_version < 2) {
 				throw new NotSupportedException();
 			}
-			MsIme.Request requst = MsIme.Request.Convert;
+			MsIme.Request request = MsIme.Request.Convert;
 			MsIme.Mode mode = MsIme.Mode.None;
 			int length = 0;
 			// A non-null value starts a new analysis and is remembered for MorphInfo; null
@@ -163,7 +163,7 @@ namespace Solveto.Text.Language {
 				throw new InvalidOperationException();
 			}
 			IntPtr result = IntPtr.Zero;
-			HRESULT hr = felang.GetMorphResult(requst, mode, length, value, IntPtr.Zero, out result);
+			HRESULT hr = felang.GetMorphResult(request, mode, length, value, IntPtr.Zero, out result);
 			try {
 				// E_NOT_SUFFICIENT_BUFFER marks the end of the results: the remembered input is
 				// cleared, null is returned, and any further null call throws
