@@ -114,11 +114,11 @@ namespace Solveto.IO {
 
         private void RotateBackup() {
             if (file.Exists) {
-                string path2 = BackupPath;
+                string backupPath = BackupPath;
                 // File.Delete does not fail on a missing file; the previous backup is overwritten,
                 // so only one generation is kept.
-                File.Delete(path2);
-                File.Move(file.FullName, path2);
+                File.Delete(backupPath);
+                File.Move(file.FullName, backupPath);
             }
         }
 
