@@ -11,8 +11,8 @@ namespace ObvaDex {
 		public bool			WriteBack = true;
 
 		private void Load(object obj, RegistryKey key, FieldInfo fld) {
-			object oj = fld.GetValue(obj);
-			IRegistrySerializer irs = oj as IRegistrySerializer;
+			object fieldValue = fld.GetValue(obj);
+			IRegistrySerializer irs = fieldValue as IRegistrySerializer;
 			if (irs != null && irs.Load(key, this)) {
 				return;
 			}
@@ -25,7 +25,7 @@ namespace ObvaDex {
 			} else if (t.IsEnum) {
 				fld.SetValue(obj, Enum.Parse(t, val.ToString()));
 			} else if (t.IsClass && t != typeof(string) && t != typeof(string[])) {
-				Load(oj, key);
+				Load(fieldValue, key);
 			} else {
 				fld.SetValue(obj, val);
 			}
