@@ -45,8 +45,8 @@ namespace ObvaDex {
 		}
 		public static object Configuration {
 			get {
-				AssemblyConfigurationAttribute a = (AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(EntryAssembly, typeof(AssemblyConfigurationAttribute));
-				return a == null ? null : a.Configuration;
+				AssemblyConfigurationAttribute attr = (AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(EntryAssembly, typeof(AssemblyConfigurationAttribute));
+				return attr == null ? null : attr.Configuration;
 			}
 		}
 
