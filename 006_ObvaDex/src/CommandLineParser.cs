@@ -103,7 +103,7 @@ namespace ObvaDex
 					++i;
 					optionType = typeof(string);
 				}
-				_optionTypes[(int)option] = optionType;
+				_optionTypes[option] = optionType;
 			}
 		}
 		private void Reset(string[] args) {
@@ -341,7 +341,7 @@ namespace ObvaDex
 				if (_arguments == null) {
 					throw new System.InvalidOperationException("Must call CommandLineParser.ReadToEnd() to get Arguments");
 				}
-				return (string[])_arguments;
+				return _arguments;
 			}
 		}
 
