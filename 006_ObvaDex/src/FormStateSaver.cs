@@ -24,8 +24,7 @@ namespace ObvaDex {
 		public FormStateSaver(Form form) : this(form, null) { }
 
 		public static FormStateSaver Attach(Form form, string keyName) {
-			FormStateSaver state = new FormStateSaver(form, keyName);
-			return state;
+			return new FormStateSaver(form, keyName);
 		}
 
 		public static FormStateSaver Attach(Form form) {
