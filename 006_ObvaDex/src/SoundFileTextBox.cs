@@ -44,15 +44,15 @@ namespace ObvaDex {
 				return base.Text;
 			}
 			set {
-				string ns = value;
+				string fileName = value;
 				string media = NorneRio.Sound.MediaFolder;
 				if (!media.EndsWith("\\")) {
 					media += "\\";
 				}
-				if (ns != null && ns.StartsWith(media)) {
-					ns = ns.Substring(media.Length);
+				if (fileName != null && fileName.StartsWith(media)) {
+					fileName = fileName.Substring(media.Length);
 				}
-				base.Text = ns;
+				base.Text = fileName;
 			}
 		}
 	}
