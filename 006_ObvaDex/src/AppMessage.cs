@@ -619,8 +619,8 @@ namespace ObvaDex
 
 						try
 						{
-							StackTrace fr = new StackTrace(t, true);
-							xml.WriteElementString("stacktrace", fr.ToString().Trim() );
+							StackTrace stackTrace = new StackTrace(t, true);
+							xml.WriteElementString("stacktrace", stackTrace.ToString().Trim() );
 						}
 						catch
 						{
