@@ -11,20 +11,20 @@ namespace NorneRio {
 														/// least 16 writable bytes.
 														/// </summary>
 														public static unsafe void CopyRect(tagRECT* prc, ref Rectangle rc) {
-																			*(int*)(prc) = rc.Left;
-																			*(int*)((IntPtr)prc + 4) = rc.Top;
-																			*(int*)((IntPtr)prc + 8) = rc.Right;
-																			*(int*)((IntPtr)prc + 12) = rc.Bottom;
+																			prc->left = rc.Left;
+																			prc->top = rc.Top;
+																			prc->right = rc.Right;
+																			prc->bottom = rc.Bottom;
 														}
 
 						        /// <summary>
 						        /// Performs the same writes as CopyRect.
 						        /// </summary>
 						        public static unsafe void ToNativeRect(tagRECT* prc, ref Rectangle rc) {
-						            *(int*)(prc) = rc.Left;
-						            *(int*)((IntPtr)prc + 0x04) = rc.Top;
-						            *(int*)((IntPtr)prc + 0x08) = rc.Right;
-						            *(int*)((IntPtr)prc + 0xC) = rc.Bottom;
+						            prc->left = rc.Left;
+						            prc->top = rc.Top;
+						            prc->right = rc.Right;
+						            prc->bottom = rc.Bottom;
 						        }
 
 						        /// <summary>
@@ -33,10 +33,10 @@ namespace NorneRio {
 						        /// </summary>
 						        public static unsafe Rectangle ConvertRect(tagRECT* prc) {
 						            return Rectangle.FromLTRB(
-						                *(int*)((IntPtr)prc + 0x00000),
-						                *(int*)((IntPtr)prc + 0x00004),
-						                *(int*)((IntPtr)prc + 0x00008),
-						                *(int*)((IntPtr)prc + 0x0000C));
+						                prc->left,
+						                prc->top,
+						                prc->right,
+						                prc->bottom);
 						        }
 
 						        /// <summary>
@@ -44,10 +44,10 @@ namespace NorneRio {
 						        /// </summary>
 						        public static unsafe Rectangle FromNativeRect(tagRECT* prc) {
 						            return Rectangle.FromLTRB(
-						                *(int*)((IntPtr)prc + 0x00000),
-						                *(int*)((IntPtr)prc + 0x00004),
-						                *(int*)((IntPtr)prc + 0x00008),
-						                *(int*)((IntPtr)prc + 0x0000C));
+						                prc->left,
+						                prc->top,
+						                prc->right,
+						                prc->bottom);
 						        }
 
 						        #endregion
