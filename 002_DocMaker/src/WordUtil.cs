@@ -132,7 +132,7 @@ namespace DocMaker
         /// </summary>
         public static Word.Document CreateDocument(string template)
         {
-            Word.Documents docs = (Word.Documents)WordApplication.Documents;
+            Word.Documents docs = WordApplication.Documents;
             try {
                 // A null or blank template is passed as missing, so Word bases the document on Normal.
                 object missing = Missing.Value;
@@ -150,7 +150,7 @@ namespace DocMaker
         /// </summary>
         public static Word.Document OpenDocument(string path)
         {
-            Word.Documents docs = (Word.Documents)WordApplication.Documents;
+            Word.Documents docs = WordApplication.Documents;
             try {
                 //ドキュメントを開いて返す。
                 object missing = Missing.Value;
@@ -209,9 +209,9 @@ namespace DocMaker
             // The search runs on Word's Selection, so rng is selected first, and the user's
             // selection is lost.
             rng.Select();
-            Word.Application app = (Word.Application)rng.Application;
-            Word.Selection selection = (Word.Selection)app.Selection;
-            object findObject = (Word.Find)selection.Find;
+            Word.Application app = rng.Application;
+            Word.Selection selection = app.Selection;
+            object findObject = selection.Find;
             Type find = findObject.GetType();
             object replaceObject = (Word.Replacement)find.InvokeMember("Replacement", BindingFlags.GetProperty, null, findObject, null);
             Type replacement = replaceObject.GetType();
@@ -354,7 +354,7 @@ namespace DocMaker
         {
             // The match compares the full path, ignoring case. Each AddIn is released after it is
             // checked, and Delete removes it from Word's list only, not from disk.
-            Word.AddIns addins = (Word.AddIns)wordapp.AddIns;
+            Word.AddIns addins = wordapp.AddIns;
             foreach( Word.AddIn addin in addins ) {
                 string path = Path.Combine(addin.Path, addin.Name);
                 if( String.Compare(path, addinPath, true) == 0 ) {
