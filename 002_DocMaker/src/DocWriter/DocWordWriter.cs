@@ -165,8 +165,8 @@ namespace DocMaker.DocWriter
 			object start = System.Reflection.Missing.Value;
 			object end = System.Reflection.Missing.Value;
 			caret = worddoc.Range( ref start, ref end );
-			object unit = WdCollapseDirection.wdCollapseEnd;
-			caret.Collapse( ref unit );
+			object direction = WdCollapseDirection.wdCollapseEnd;
+			caret.Collapse( ref direction );
 			#endregion
 		}
 
@@ -252,8 +252,8 @@ namespace DocMaker.DocWriter
 			}
 
 			// Moves the caret past the written item so the next step is appended after it.
-			object dir2 = WdCollapseDirection.wdCollapseEnd;
-			caret.Collapse( ref dir2 );
+			object direction = WdCollapseDirection.wdCollapseEnd;
+			caret.Collapse( ref direction );
 		}
 
 		public override void Close()
@@ -322,8 +322,8 @@ namespace DocMaker.DocWriter
 
 		private void ReadTemplate( string path )
 		{
-			string path2 = FindTemplate( path, new string[] { "標準.doc", "Normal.doc" } );
-			wordtempl = WordUtil.OpenDocument( path2 );
+			string templatePath = FindTemplate( path, new string[] { "標準.doc", "Normal.doc" } );
+			wordtempl = WordUtil.OpenDocument( templatePath );
 			
 			object start = 0;
 			object end = 0;
