@@ -134,9 +134,9 @@ namespace DocMaker.DocWriter
                 if (ResizeImageByProperty)
                 {
                     // タグへの挿入と同じくサイズを合わせることにする。
-                    System.Drawing.Size siz2 = this.MainForm.GetResizedImageSize(img);
-                    if ( !siz2.IsEmpty && siz2.Width > 0 && siz2.Height > 0 )
-                        siz = siz2;
+                    System.Drawing.Size resized = this.MainForm.GetResizedImageSize(img);
+                    if ( !resized.IsEmpty && resized.Width > 0 && resized.Height > 0 )
+                        siz = resized;
                 }
                 // The placeholders are {0} step, {1} caption, {2} image path relative to the page,
                 // {3} width and {4} height, as set up by CheckItemTemplate.
