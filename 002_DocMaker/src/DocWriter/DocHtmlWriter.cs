@@ -58,7 +58,7 @@ namespace DocMaker.DocWriter
         {
             get
             {
-                return 5;
+                return (int) OptionsForm.OptionsTabId.Html;
             }
         }
 

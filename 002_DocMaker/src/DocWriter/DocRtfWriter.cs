@@ -58,7 +58,7 @@ namespace DocMaker.DocWriter
         {
             get
             {
-                return 1;
+                return (int) OptionsForm.OptionsTabId.Text;
             }
         }
 

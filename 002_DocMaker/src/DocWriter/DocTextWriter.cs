@@ -53,7 +53,7 @@ namespace DocMaker.DocWriter
         {
             get
             {
-                return 1;
+                return (int) OptionsForm.OptionsTabId.Text;
             }
         }
 

@@ -30,7 +30,7 @@ namespace DocMaker.DocWriter
 		public override bool CanChooseImageFormat { get { return IsImageSeparateFile; } }
 		public override bool IsImageSeparateFile { get { return _mode!=PictureMode.Embed; } }
 		public override bool CanCopyToClipboard { get { return _mode==PictureMode.Embed; } }
-		public override int OptionsTab { get { return 6; } }
+		public override int OptionsTab { get { return (int) OptionsForm.OptionsTabId.Word; } }
 		#endregion
 
 		#region Picture Mode
