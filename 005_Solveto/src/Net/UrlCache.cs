@@ -88,7 +88,7 @@ namespace Solveto.Net {
 			}
 
 			//ファイルパス取得
-			StringBuilder sbFilePath = new StringBuilder(260);
+			StringBuilder sbFilePath = new StringBuilder(Solveto.IO.IOUtilities.MAX_PATH);
 			if(!WinInet.CreateUrlCacheEntry(Uri.AbsoluteUri, 0, extension, sbFilePath, 0)) {
 				throw new Win32Exception();
 			}
