@@ -122,8 +122,6 @@ namespace ObvaDex {
 		/// the form's designer position.
 		/// </summary>
 		public bool Load() {
-			Form form = Form;
-
 			try {
 				RegistryKey key = Application2.UserAppDataRegistry;
 				Value = (string)key.GetValue(KeyName);
