@@ -285,7 +285,7 @@ namespace DocMaker
         /// </summary>
         private static void InstallStartup(IWin32Window owner, Word.Application wordapp, string name)
         {
-            // Holding the hidden key opens the startup folder in Explorer and installs or removes
+            // Holding the hidden key opens the startup folder in the file manager and installs or removes
             // nothing.
             string startup = wordapp.StartupPath; //Wordのスタートアップフォルダパスを取得。
 
